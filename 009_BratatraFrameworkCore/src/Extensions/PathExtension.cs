@@ -33,7 +33,7 @@ namespace Bratatra.Framework.Core.Extensions
         /// <returns>
         /// An absolute path from the relative path.
         /// </returns>
-        public static string Combine(string pRelativePath)
+        public static string Combine(this string pRelativePath)
         {
             try
             {
@@ -60,7 +60,7 @@ namespace Bratatra.Framework.Core.Extensions
         /// <param name="pFolderPath">The folder path.</param>
         /// <param name="pFileName">The file name.</param>
         /// <returns>The combined path; the folder path if the file name is null or empty.</returns>
-        public static string Combine(string pFolderPath, string pFileName)
+        public static string Combine(this string pFolderPath, string pFileName)
         {
             if (pFolderPath == null)
             {

@@ -35,6 +35,7 @@ namespace Bratatra.Framework.Core.Notify
         public void Initialize(Dispatcher pDispatcher)
         {
             this._dispatcher = pDispatcher;
+            this._notifyAdapter.Initialize(pDispatcher);
         }
 
         /// <summary>
@@ -50,7 +51,7 @@ namespace Bratatra.Framework.Core.Notify
             {
                 // BeginInvoke queues the call and returns at once, so callers on any thread never
                 // block and never see exceptions thrown by the display.
-                this._dispatcher.BeginInvoke(new NotificationDelegate(this._notifyAdapter.Error), pTitle, pMessage);
+                this._dispatcher.BeginInvoke(DispatcherPriority.Normal, new NotificationDelegate(this._notifyAdapter.Error), pTitle, pMessage);
             }
         }
 
@@ -67,7 +68,7 @@ namespace Bratatra.Framework.Core.Notify
             {
                 // Same marshalling as Error. Notices from one thread keep their order because they
                 // share the dispatcher queue.
-                this._dispatcher.BeginInvoke(new NotificationDelegate(this._notifyAdapter.Debug), pTitle, pMessage);
+                this._dispatcher.BeginInvoke(DispatcherPriority.Normal, new NotificationDelegate(this._notifyAdapter.Debug), pTitle, pMessage);
             }
         }
 

@@ -102,9 +102,9 @@ namespace Bratatra.Framework.Core.Log.Interface
         {
             get
             {
-                // NoLog is never written; DebugInfo is written only from debug assemblies or when
+                // Null is never written; DebugInfo is written only from debug assemblies or when
                 // the LogDebug setting is on.
-                return Severity != LogSeverityType.NoLog && (IsDebug || SettingLogDebug || Severity != LogSeverityType.DebugInfo);
+                return Severity != LogSeverityType.Null && (IsDebug || SettingLogDebug || Severity != LogSeverityType.DebugInfo);
             }
         }
 
