@@ -1,4 +1,3 @@
-using Bratatra.Framework.Core.Build;
 
 /// <summary>
 /// Generates a class called ThisAssembly with constants that correspond to information in AssemblyInfo.

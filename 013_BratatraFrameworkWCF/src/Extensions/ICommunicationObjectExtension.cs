@@ -38,7 +38,7 @@ namespace Bratatra.Framework.WCF.Extensions
 
                 pCommunicationObject.Open();
 
-                FrameworkLogManager.This.PostLog(LogCategoryType.Communication, LogSeverityType.Information, string.Format("The connection of '{0}' has been successfully opened.", lCommunicationObjectTypeName));
+                FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Info, string.Format("The connection of '{0}' has been successfully opened.", lCommunicationObjectTypeName));
             }
             catch (Exception pException)
             {
@@ -67,7 +67,7 @@ namespace Bratatra.Framework.WCF.Extensions
                     pCommunicationObject.AbortConnection();
                 }
 
-                FrameworkLogManager.This.PostLog(LogCategoryType.Communication, LogSeverityType.Information, string.Format("The connection of '{0}' has been successfully closed.", lCommunicationObjectTypeName));
+                FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Info, string.Format("The connection of '{0}' has been successfully closed.", lCommunicationObjectTypeName));
             }
             catch (CommunicationException pCommunicationException)
             {
@@ -102,7 +102,7 @@ namespace Bratatra.Framework.WCF.Extensions
             {
                 pCommunicationObject.Abort();
 
-                FrameworkLogManager.This.PostLog(LogCategoryType.Communication, LogSeverityType.Information, string.Format("The connection of '{0}' has been successfully aborted.", lCommunicationObjectTypeName));
+                FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Info, string.Format("The connection of '{0}' has been successfully aborted.", lCommunicationObjectTypeName));
             }
             catch (Exception pException)
             {
@@ -117,7 +117,7 @@ namespace Bratatra.Framework.WCF.Extensions
 
         private static void PostErrorWarningLog(LogSeverityType pLogSeverity, string pCommunicationObjectTypeName, string pVerb, Exception pException)
         {
-            FrameworkLogManager.This.PostLog(LogCategoryType.Communication, pLogSeverity, string.Format("Unable to {0} the connection for {1}.", pVerb, pCommunicationObjectTypeName), pException);
+            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, pLogSeverity, string.Format("Unable to {0} the connection for {1}.", pVerb, pCommunicationObjectTypeName), pException);
         }
 
         private static void InitializeExceptionHandler()

@@ -117,7 +117,7 @@ namespace Bratatra.Framework.WCF.Proxy
 
                 // Log a message.
 
-                FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Debug,
+                FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.DebugInfo,
                     string.Format("WCF proxy service instance '{0}' initialized.", GetType().Name));
             }
             catch (Exception lException)

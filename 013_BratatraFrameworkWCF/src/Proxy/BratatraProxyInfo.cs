@@ -143,7 +143,7 @@ namespace Bratatra.Framework.WCF.Proxy
 
             ChannelFactory.Faulted += HandleChannelFactoryFaulted;
 
-            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Debug,
+            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.DebugInfo,
                 string.Format("WCF proxy channel factory '{0}' initialized.", Host));
 
             return true;

@@ -234,7 +234,7 @@ namespace Bratatra.Framework.WCF.Service
 		private void HandleServiceHostFaulted(object pSender, EventArgs pEventArgs)
 		{
 			// A faulted host is only logged; it is not reopened here.
-			FrameworkLogManager.This.PostLog(LogCategoryType.TransportError, LogSeverityType.Critical, "HandleServiceHostFaulted");
+			FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.FatalError, "HandleServiceHostFaulted");
 		}
 
 		public void Open()

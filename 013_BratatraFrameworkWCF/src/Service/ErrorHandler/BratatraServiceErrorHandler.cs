@@ -16,7 +16,7 @@ namespace Bratatra.Framework.WCF.Service.ErrorHandler
     {
         public override bool HandleException(Exception pException)
         {
-            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Debug,
+            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.DebugInfo,
                 "BratatraServiceErrorHandler.HandleException : " + pException.Message);
 
             // Throws a FaultException out of the exception handler, so the return below is never
@@ -29,7 +29,7 @@ namespace Bratatra.Framework.WCF.Service.ErrorHandler
         public bool HandleError(Exception pError)
         {
 
-            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Debug,
+            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.DebugInfo,
                 "BratatraServiceErrorHandler.HandleError : " + pError.Message);
 
             // Returning true marks the error as handled, so the session or instance is not
@@ -39,7 +39,7 @@ namespace Bratatra.Framework.WCF.Service.ErrorHandler
 
         public void ProvideFault(Exception pError, MessageVersion pVersion, ref Message pFault)
         {
-            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Debug,
+            FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.DebugInfo,
                 "BratatraServiceErrorHandler.ProvideFault: " + pError.Message);
 
             // Every error becomes a typed fault, including errors that are not FaultExceptions.

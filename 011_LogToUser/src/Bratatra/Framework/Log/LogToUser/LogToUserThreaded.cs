@@ -51,7 +51,7 @@ namespace Bratatra.Framework.Log.LogToUser
         public LogToUserThreaded()
         {
             // The thread is named after the Gui log type.
-            _thread = ThreadExtension.Initialize(AskUserRun, LogToFactory.LogToType.Gui.ToString());
+            _thread = ThreadExtension.Initialize(AskUserRun, LogToFactory.LogToType.LogToUser.ToString());
         }
         #endregion
 
@@ -111,7 +111,7 @@ namespace Bratatra.Framework.Log.LogToUser
 
             switch (pContent.Severity)
             {
-                case LogSeverityType.Fatal:
+                case LogSeverityType.FatalError:
                     text += "Do you want to exit the application?";
                     if (MessageBox.Show(text, pContent.AssemblyName + " Fatal Error", MessageBoxButtons.OKCancel, MessageBoxIcon.Hand) == DialogResult.OK)
                     {
@@ -141,7 +141,7 @@ namespace Bratatra.Framework.Log.LogToUser
         void AskUserInReleaseMode(LogContent pContent)
         {
             // In release mode only fatal entries reach the user; all others are dropped.
-            if(pContent.Severity != LogSeverityType.Fatal)
+            if(pContent.Severity != LogSeverityType.FatalError)
             {
                 return;
             }

@@ -1,0 +1,11 @@
+using System;
+
+namespace Bratatra.Framework.WCF.Proxy
+{
+    /// <summary>
+    /// Common interface of the Bratatra proxies.
+    /// </summary>
+    public interface IBratatraProxyBase : IDisposable
+    {
+    }
+}
