@@ -28,6 +28,24 @@ namespace Bratatra.Framework.Tests
             get { return __dispatcher.Value; }
         }
 
+        /// <summary>
+        /// Runs the action on the dispatcher's thread and waits for it.
+        /// </summary>
+        internal static void RunOnDispatcher(Action pAction)
+        {
+            Exception lException = null;
+            ManualResetEvent lDone = new ManualResetEvent(false);
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                try { pAction(); }
+                catch (Exception exception) { lException = exception; }
+                finally { lDone.Set(); }
+            }));
+            Assert.True(lDone.WaitOne(30000), "the dispatcher ran the action");
+            if (lException != null)
+                throw new Exception("On the dispatcher", lException);
+        }
+
         private static Dispatcher StartDispatcher()
         {
             System.Windows.Threading.Dispatcher lDispatcher = null;
@@ -52,7 +70,7 @@ namespace Bratatra.Framework.Tests
         {
             for (int i = 0; i < 100; i++)
             {
-                Form lForm = Application.OpenForms.Cast<Form>().FirstOrDefault(lOpen => lOpen.Text == pText);
+                Form lForm = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(lOpen => lOpen.Text == pText);
                 if (lForm != null && lForm.InvokeRequired)
                 {
                     lForm.BeginInvoke(new Action(lForm.Close));

@@ -209,7 +209,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     }
                     catch (Exception exception)
                     {
-                        FrameworkLogManager.This.PostLog(LogCategoryType.Warning, LogSeverityType.Warning, string.Format(CanNotUpdateValueMessage, Variable.Path, Checked), exception);
+                        FrameworkLogManager.This.PostLog(LogCategoryType.Settings, LogSeverityType.Warning, string.Format(CanNotUpdateValueMessage, Variable.Path, Checked), exception);
                     }
                 }
             }

@@ -254,7 +254,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     }
                     catch (Exception exception)
                     {
-                        FrameworkLogManager.This.PostLog(LogCategoryType.Warning, LogSeverityType.Warning, string.Format(BadEntryMessage, Variable.Path, Text), exception);
+                        FrameworkLogManager.This.PostLog(LogCategoryType.Settings, LogSeverityType.Warning, string.Format(BadEntryMessage, Variable.Path, Text), exception);
                     }
                 }
 
@@ -270,7 +270,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     }
                     catch (Exception exception)
                     {
-                        FrameworkLogManager.This.PostLog(LogCategoryType.Warning, LogSeverityType.Warning, string.Format(BadEntryMessage, Variable.Path, Text), exception);
+                        FrameworkLogManager.This.PostLog(LogCategoryType.Settings, LogSeverityType.Warning, string.Format(BadEntryMessage, Variable.Path, Text), exception);
                     }
                 }
 
@@ -297,7 +297,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     }
                     catch (Exception exception)
                     {
-                        FrameworkLogManager.This.PostLog(LogCategoryType.Warning, LogSeverityType.Warning, "Can not update value: " + Variable.Path + " - " + SelectedValue, exception);
+                        FrameworkLogManager.This.PostLog(LogCategoryType.Settings, LogSeverityType.Warning, "Can not update value: " + Variable.Path + " - " + SelectedValue, exception);
                     }
                 }
             }

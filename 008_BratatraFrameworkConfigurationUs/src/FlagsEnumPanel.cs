@@ -338,7 +338,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     catch (Exception e)
                     {
                         FrameworkLogManager.This.PostLog(
-                            LogCategoryType.User,
+                            LogCategoryType.Settings,
                             LogSeverityType.Error,
                             string.Format(BadEntryMessage, Variable.Path, this.Text),
                             e

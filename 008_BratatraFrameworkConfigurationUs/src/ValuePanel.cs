@@ -323,7 +323,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     catch (Exception lException)
                     {
                         FrameworkLogManager.This.PostLog(
-                            LogCategoryType.User,
+                            LogCategoryType.Settings,
                             LogSeverityType.Error,
                             string.Format(BadEntryMessage, Variable.Path, Text),
                             lException
@@ -358,7 +358,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     catch (Exception lException)
                     {
                         FrameworkLogManager.This.PostLog(
-                            LogCategoryType.User,
+                            LogCategoryType.Settings,
                             LogSeverityType.Error,
                             string.Format(CanNotUpdateValueMessage, Variable.Path,Text),
                             lException

@@ -42,6 +42,7 @@ namespace Bratatra.Framework.Application.AddIn
             // base passes its own assembly. Wrapping this line in a helper method would change
             // which assembly is passed.
             CoreApplication.InitializeCore(BratatraApplication, Assembly.GetCallingAssembly());
+            Dispatcher.CurrentDispatcher.UnhandledException += HandleUnhandledExceptions;
         }
 
         /// <summary>
@@ -52,6 +53,7 @@ namespace Bratatra.Framework.Application.AddIn
         {
             // Release logging last, so a derived override should do its own logging before calling
             // base.
+            Dispatcher.CurrentDispatcher.UnhandledException -= HandleUnhandledExceptions;
             DisposeLog();
         }
 
