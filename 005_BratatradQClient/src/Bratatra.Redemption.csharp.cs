@@ -30,7 +30,7 @@ namespace Bratatra.dQ.Client
                     // Created on first use and then cached. MapiDll, the session's MAPIOBJECT, the
                     // pst path and the product name are read only at this moment, so later changes
                     // to them are not picked up.
-                    __redemptionInterface = Factory.ClassFactory<Bratatra.Redemption.IMapiManager>.Create(MapiDll,
+                    __redemptionInterface = Bratatra.Framework.Core.Factory.ClassFactory<Bratatra.Redemption.IMapiManager>.Create(MapiDll,
                                                                                           ClientManager.This.Application.Session.MAPIOBJECT,
                                                                                           ClientManager.This.PstFilePath,
                                                                                           Branding.Resources.ProductName);
@@ -72,7 +72,7 @@ namespace Bratatra.dQ.Client
 
             // The previous client checks the folder by its EntryID. The newer client uses the
             // folder extension instead.
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 return IsQuarantineFolder(pFolder.EntryID);
             }
@@ -90,7 +90,7 @@ namespace Bratatra.dQ.Client
         {
             get
             {
-                if (Version == VersionType.Previous)
+                if (Version == VersionType.Outlook2003)
                 {
                     // Callers must expect null here whenever the version is Previous.
                     return null;
@@ -113,7 +113,7 @@ namespace Bratatra.dQ.Client
         /// </summary>
         public void AttachStore()
         {
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 RedemptionInterface.AttachStore();
                 return;
@@ -123,7 +123,7 @@ namespace Bratatra.dQ.Client
         }
         public void DeleteMessageById(string pEntryId)
         {
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 RedemptionInterface.DeleteMessageById(pEntryId);
                 return;
@@ -134,7 +134,7 @@ namespace Bratatra.dQ.Client
 
         public void EmptyDeletedItemsFolder()
         {
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 RedemptionInterface.EmptyDeletedItemsFolder();
                 return;
@@ -148,7 +148,7 @@ namespace Bratatra.dQ.Client
         /// </summary>
         public void DetachStore()
         {
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 RedemptionInterface.DetachStore();
                 return;
@@ -160,7 +160,7 @@ namespace Bratatra.dQ.Client
 
         public string GetDefaultAccountSmtpAddress()
         {
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 return RedemptionInterface.GetDefaultAccountSmtpAddress();
             }
@@ -173,7 +173,7 @@ namespace Bratatra.dQ.Client
         /// </summary>
         public Dictionary<string, string> GetMessagesId()
         {
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 return RedemptionInterface.GetMessagesId();
             }
@@ -189,7 +189,7 @@ namespace Bratatra.dQ.Client
         /// <param name="pGetLocalizedConfidenceLevel">Returns a localized (user friendly) string representing a threshold level.</param>
         public string AddMessageToQtFolder(Bratatra.Redemption.Message pMessage, Func<SpamCategoryType, string> pGetLocalizedString, Func<int, string> pGetLocalizedConfidenceLevel)
         {
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 return RedemptionInterface.AddMessageToQtFolder(pMessage, pGetLocalizedString, pGetLocalizedConfidenceLevel);
             }
@@ -207,12 +207,21 @@ namespace Bratatra.dQ.Client
         {
             // On the newer client this returns false without consulting any store, so callers
             // needing a correct answer there must use the MAPIFolder overload.
-            return Version == VersionType.Previous && RedemptionInterface.IsQuarantineFolder(pEntryID);
+            return Version == VersionType.Outlook2003 && RedemptionInterface.IsQuarantineFolder(pEntryID);
+        }
+
+        public string GetExchangeSmtpAddress(MailItem pMailItem)
+        {
+            if (Version == VersionType.Outlook2003)
+            {
+                return RedemptionInterface.GetExchangeSmtpAddress(pMailItem);
+            }
+            return MapiManager.GetExchangeSmtpAddress(pMailItem);
         }
 
         public string GetMessageHeader(string pEntryID, string pHeaderName)
         {
-             if (Version == VersionType.Previous)
+             if (Version == VersionType.Outlook2003)
              {
 
                  return RedemptionInterface.GetMessageHeader(pEntryID, pHeaderName);                 
@@ -233,7 +242,7 @@ namespace Bratatra.dQ.Client
         {
             // Only the previous-version interface is disposed. Mapi2007 is never disposed here.
             // Reading RedemptionInterface creates the object if it has not been created yet.
-            if (Version == VersionType.Previous)
+            if (Version == VersionType.Outlook2003)
             {
                 ((IDisposable)RedemptionInterface).Dispose();
             }

@@ -41,6 +41,7 @@ using MessageBox = System.Windows.MessageBox;
 using DqResources = Bratatra.dQ.Client.Branding.Resources;
 using Resources = Bratatra.dQ.Client.Properties.Resources;
 using NotLocalizableResources = Bratatra.dQ.Client.NotLocalizable.Resources;
+using SettingAttribute = Bratatra.Framework.Core.Configuration.SettingAttribute;
 using System.Runtime.InteropServices;
 #endregion
 
@@ -562,7 +563,7 @@ namespace Bratatra.dQ.Client
         }
 
       }
-      else if (This.Version == VersionType.Outlook2007AndXpSp3 && RibbonID == "Microsoft.Outlook.Mail.Read")
+      else if (This.Version == VersionType.Outlook2007 && RibbonID == "Microsoft.Outlook.Mail.Read")
       {
         return NotLocalizableResources.Inspector2007Ribbon;
       }
@@ -951,7 +952,7 @@ namespace Bratatra.dQ.Client
       }
 
       // Outlook 2007 has no InvalidateControlMso, so the control is invalidated by its id instead.
-      if (Version == VersionType.Outlook2007AndXpSp3)
+      if (Version == VersionType.Outlook2007)
       {
         InvalidateControl(pCommandName);
       }
@@ -1032,7 +1033,7 @@ namespace Bratatra.dQ.Client
 
     public bool IsOutlook2010AndUp
     {
-      get { return Version != VersionType.Outlook2003 && Version != VersionType.Outlook2007AndXpSp3; }
+      get { return Version != VersionType.Outlook2003 && Version != VersionType.Outlook2007; }
     }
 
     public string StoreName
@@ -1048,6 +1049,11 @@ namespace Bratatra.dQ.Client
     public Microsoft.Office.Interop.Outlook.Application Application
     {
       get { return _application; }
+      set
+      {
+        _application = value;
+        Version = value.GetVersion();
+      }
     }
 
     private Microsoft.Office.Interop.Outlook.Application _application;
@@ -1262,7 +1268,7 @@ namespace Bratatra.dQ.Client
     {
       // The folder is created if absent, so StoragePath always points at an existing directory.
       // The local spam reporter uses its own subfolder.
-      var lStoragePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bratatra", ApplicationType.Quarantine.ToString());
+      var lStoragePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bratatra", ApplicationType.directQuarantine.ToString());
       if (SettingBrand == BrandType.SpamReporter)
       {
         lStoragePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bratatra", "SpamReporter");
@@ -1308,7 +1314,7 @@ namespace Bratatra.dQ.Client
         // the Bratatra brand with en-US and raises an error notification.
         switch (_settingBrand)
         {
-          case BrandType.Norman:
+          case BrandType.Zenbetor:
             _settingBrand = value;
             Bratatra.dQ.Client.Branding.Resources.Culture = new CultureInfo("nn-NO");
             break;
@@ -1527,7 +1533,7 @@ namespace Bratatra.dQ.Client
         case VersionType.Outlook2003:
           return String.Format(UILanguageKeyFormat, pIsCurrentUser ? RootCurrentUser : RootLocalMachine, "11.0");
 
-        case VersionType.Outlook2007AndXpSp3:
+        case VersionType.Outlook2007:
           return String.Format(UILanguageKeyFormat, pIsCurrentUser ? RootCurrentUser : RootLocalMachine, "12.0");
 
         case VersionType.Outlook2010:
@@ -1807,7 +1813,7 @@ namespace Bratatra.dQ.Client
           // The user is told to restart only when the add-in is unloaded while Outlook stays open.
           if (pDisconnectMode != ext_DisconnectMode.ext_dm_HostShutdown)
           {
-            MessageBox.Show("Outlook must close to apply these changes. Please restart Outlook manually.");
+            ShowRestartMessage();
           }
 
           _killTimer.Start();
@@ -1835,6 +1841,11 @@ namespace Bratatra.dQ.Client
       _killTimer.Tick -= HandleKill2003;
 
       Process.GetCurrentProcess().Kill();
+    }
+
+    private static void ShowRestartMessage()
+    {
+      MessageBox.Show("Outlook must close to apply these changes. Please restart Outlook manually.");
     }
 
     private void Quit()

@@ -23,7 +23,7 @@ namespace Bratatra.dQ.Client
     #region Public Methods
 
     public Connect()
-    : base(Bratatra.Framework.Core.ApplicationType.Client) { }
+    : base(Bratatra.Framework.Core.ApplicationType.directQuarantine) { }
 
 
     /// <summary>

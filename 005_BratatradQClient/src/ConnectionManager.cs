@@ -71,7 +71,7 @@ namespace Bratatra.dQ.Client
 
             // Subscribers are raised asynchronously on the dispatcher thread, after the error
             // notification, whatever the new state is.
-            ClientManager.This.Dispatcher.BeginInvoke( new Action( () =>
+            ClientManager.This.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action( () =>
             {
                 if ( ConnectedChanged != null )
                 {

@@ -232,6 +232,11 @@ namespace Bratatra.dQ.Client
             return HeaderFields.GetFirst(pHeaderName, headerString);
         }
 
+        public bool IsQuarantineFolder(string pEntryID)
+        {
+            return _session.GetFolderFromID(pEntryID).IsQuarantine2007Folder();
+        }
+
         public string GetExchangeSmtpAddress(MailItem pMailItem)
         {
             return this._session.CreateRecipient(pMailItem.SenderEmailAddress).AddressEntry.GetExchangeUser().PrimarySmtpAddress;

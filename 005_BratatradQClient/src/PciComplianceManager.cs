@@ -64,7 +64,7 @@ namespace Bratatra.dQ.Client
         {
             // The event is queued on the client dispatcher, so handlers run later on that thread,
             // not inside the setter.
-            ClientManager.This.Dispatcher.BeginInvoke(new System.Action(() =>
+            ClientManager.This.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
             {
                 PciComplianceChanged?.Invoke(this);
             }));
@@ -85,11 +85,11 @@ namespace Bratatra.dQ.Client
             {
                 // If TryGetBool fails, the flag is forced to false rather than left null.
                 bool enabled = false;
-                ServerPropertiesAccessor.TryGetBool(ServerProperty.ReportAsSpamPciCompliance, out enabled);
+                ServerPropertiesAccessor.TryGetBool(ServerProperty.IsReportSpamEnabled, out enabled);
                 IsReportAsSpamEnabled = enabled;
 
                 enabled = false;
-                ServerPropertiesAccessor.TryGetBool(ServerProperty.ReleaseAndReportPciCompliance, out enabled);
+                ServerPropertiesAccessor.TryGetBool(ServerProperty.IsReleaseAndReportEnabled, out enabled);
                 IsReleaseAndReportEnabled = enabled;
             }
         }

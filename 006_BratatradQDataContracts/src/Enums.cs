@@ -27,7 +27,22 @@ namespace Bratatra.dQ.DataContracts
         /// <summary>
         /// Available space quota for user was exceeded.
         /// </summary>
-        QuotaExceeded
+        QuotaExceeded,
+
+        /// <summary>
+        /// The body of a message could not be had; produced by the client only.
+        /// </summary>
+        NotAvailable,
+
+        /// <summary>
+        /// The operation is not allowed for the message; produced by the client only.
+        /// </summary>
+        ErrorInvalidOperation,
+
+        /// <summary>
+        /// The web quarantine could not be reached; produced by the client only.
+        /// </summary>
+        Error432
     }
 
     /// <summary>
@@ -58,7 +73,12 @@ namespace Bratatra.dQ.DataContracts
         /// <summary>
         /// Determines whether report spam is enabled on the server.
         /// </summary>
-        IsReportSpamEnabled
+        IsReportSpamEnabled,
+
+        /// <summary>
+        /// Whether the client is licensed.
+        /// </summary>
+        License
     }
 
     /// <summary>
@@ -91,7 +111,25 @@ namespace Bratatra.dQ.DataContracts
         SCAN_STRONG = 2,
 
         [EnumMember]
-        SCAN_NORMAL = 1
+        SCAN_NORMAL = 1,
+
+        /// <summary>
+        /// The confidence that a quarantined mail is spam, as the client shows it.
+        /// </summary>
+        [EnumMember]
+        NotApplicable = 4,
+
+        [EnumMember]
+        VeryLow = 5,
+
+        [EnumMember]
+        Low = 6,
+
+        [EnumMember]
+        High = 7,
+
+        [EnumMember]
+        VeryHigh = 8
     }
 
     /// <summary>

@@ -14,6 +14,7 @@ using Bratatra.dQ.Client.Properties;
 using Bratatra.Framework.Core.Configuration;
 using Bratatra.Framework.Core.Log.Interface;
 using Bratatra.Framework.Core.Notify.Interface;
+using Resources = Bratatra.dQ.Client.Properties.Resources;
 
 namespace Bratatra.dQ.Client.Authentication
 {
@@ -175,6 +176,11 @@ namespace Bratatra.dQ.Client.Authentication
       }
     }
 
+    private static void ShowNoAddressMessage(string pMessage, string pTitle)
+    {
+      MessageBox.Show(pMessage, pTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+    }
+
     private async Task ValidateCredentials(Credentials pCredentials)
     {
       string lDestinationAddress;
@@ -204,11 +210,11 @@ namespace Bratatra.dQ.Client.Authentication
                           "\n\nOr verify if “Work Offline” is enabled. If yes, uncheck it and restart Outlook.";
         string lTitle = "Cannot Detect Email Address";
 
-        MessageBox.Show(lMessage, lTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+        ShowNoAddressMessage(lMessage, lTitle);
         return;
       }
 
-      if (await SendAuthenticationEmailAsync(lDestinationAddress) == ServerResponse.True)
+      if (await SendAuthenticationEmailAsync(lDestinationAddress) == ServerResponse.Success)
       {
         _hasAlreadySendEmail = true;
         NotifyManager.This.Debug("Authentication", "The authentication email has just been sent");
@@ -254,7 +260,7 @@ namespace Bratatra.dQ.Client.Authentication
     {
       string lDestinationAddress = ClientManager.This.MapiProxy.GetDefaultAccountSmtpAddress();
 
-      if (await SendAuthenticationEmailAsync(lDestinationAddress) == ServerResponse.True)
+      if (await SendAuthenticationEmailAsync(lDestinationAddress) == ServerResponse.Success)
       {
         _hasAlreadySendEmail = true;
         NotifyManager.This.Debug("Authentication", "The authentication email has just been sent");
@@ -321,7 +327,7 @@ namespace Bratatra.dQ.Client.Authentication
 
           ServerResponse lResponse = pClient.sendAuthenticationEmail(lNamePassCreds);
 
-          if (lResponse == ServerResponse.True)
+          if (lResponse == ServerResponse.Success)
           {
             LogManager.This.PostInfo(LogCategoryType.Authentication, $"Authentication email sent to: {CurrentState.Credentials.UserName}");
             // This is called without awaiting it (async void), so the request returns as soon as
@@ -394,7 +400,7 @@ namespace Bratatra.dQ.Client.Authentication
 
         try
         {
-          string lValue = ServerPropertiesAccessor.GetString(ServerProperty.CompanyId);
+          string lValue = ServerPropertiesAccessor.GetString(ServerProperty.CustomerId);
           int lCompanyId;
 
           // If the server value is not an integer, or the call throws, CustomerId keeps its
@@ -482,7 +488,7 @@ namespace Bratatra.dQ.Client.Authentication
         LogManager.This.PostDebug(LogCategoryType.Network, "CheckLicence");
         try
         {
-          string lValue = ServerPropertiesAccessor.GetString(ServerProperty.CompanyId);
+          string lValue = ServerPropertiesAccessor.GetString(ServerProperty.CustomerId);
           int lCompanyId;
 
           if (int.TryParse(lValue, out lCompanyId))

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Bratatra.Framework.Office.AddIn.Outlook;
 using System.Net;
 using System.Reflection;
 using Bratatra.dQ.Client.ModusQuarantine;

@@ -4,7 +4,6 @@ using Bratatra.dQ.Client.ModusQuarantine;
 using Bratatra.dQ.Client.Extensions;
 using System.ServiceModel;
 using Bratatra.Framework.Core.Log.Interface;
-using Bratatra.Framework.Core.Public.WCF.EndpointKey;
 using Bratatra.Framework.Core.Public.WCF.ClientBase;
 using System.Security.Cryptography.X509Certificates;
 
@@ -63,7 +62,7 @@ namespace Bratatra.dQ.Client.Authentication
         void HandleLicenseChanged()
         {
             LogManager.This.PostDebug(LogCategoryType.Network, $"HandleLicenseChanged, Licensed: {_isLicensed}");
-            ClientManager.This.Dispatcher.BeginInvoke(new System.Action(() =>
+            ClientManager.This.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
             {
                 LicenseChanged?.Invoke(this);
             }));

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Bratatra.Framework.Core.Diagnostics;
 
 using Bratatra.dQ.Client.Branding;
 using Bratatra.dQ.Client.Extensions;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Microsoft.Office.Interop.Outlook;
 using Bratatra.dQ.Client.Authentication;
-using Bratatra.dQ.Client.Configuration;
 using Bratatra.dQ.Client.Extensions;
 using Bratatra.dQ.Client.UI;
 using Bratatra.Framework.Core.Extensions;

@@ -2,7 +2,6 @@ namespace Bratatra.dQ.Client.Commands
 {
     using System.Windows;
     using Bratatra.dQ.Client.Branding;
-    using Bratatra.dQ.Client.Configuration;
     using Bratatra.dQ.Client.Extensions;
     using Bratatra.Framework.Configuration.UserInterface;
 

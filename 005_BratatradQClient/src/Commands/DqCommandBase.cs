@@ -262,6 +262,11 @@ namespace Bratatra.dQ.Client.Commands
                 return true;
             }
 
+            return ConfirmMultiple();
+        }
+
+        private static bool ConfirmMultiple()
+        {
             System.Windows.MessageBoxResult returnValue = System.Windows.MessageBox.Show(
                 ClientManager.This.ResolveResourceText(Properties.Resources.MaximumSelection),
                 "Microsoft Office Outlook",

@@ -4,7 +4,7 @@ using Redemption;
 using System;
 using System.ServiceModel;
 using System.Windows.Forms;
-using Bratatra.Framework.Applications.AddIn;
+using Bratatra.Framework.Application.AddIn;
 using Bratatra.Framework.Configuration.UserInterface;
 using Bratatra.dQ.Client.Authentication;
 using Bratatra.dQ.Client.Authentication.Credential;
@@ -14,9 +14,6 @@ using Bratatra.dQ.Client.Extensions;
 using Bratatra.dQ.Client.ModusQuarantine;
 using Bratatra.dQ.Client.Properties;
 using Bratatra.dQ.Client.Synchronization;
-using Bratatra.dQ.Client.Tools;
-using Bratatra.dQ.Client.Views.Confirmation;
-using Bratatra.Framework.Core.Diagnostics;
 using Bratatra.Framework.Email.Parser;
 using Bratatra.dQ.DataContracts;
 using System.Windows;
@@ -45,6 +42,10 @@ namespace Bratatra.dQ.Client.Commands
         /// <summary>
         /// Bits 2048 to 16384 are free below All.
         /// </summary>
-        PciCompliant = 1024
+        PciCompliant = 1024,
+        /// <summary>
+        /// Never set: the commands that clear it show for every mail.
+        /// </summary>
+        XMail = 2048
     }
 }

@@ -5,7 +5,6 @@ namespace Bratatra.dQ.Client.Commands
     using System.Windows.Input;
     using Bratatra.dQ.Client.Authentication;
     using Bratatra.dQ.Client.Branding;
-    using Bratatra.dQ.Client.Configuration;
 
     /// <summary>
     /// Go to the quarantine folder for the Outlook client.

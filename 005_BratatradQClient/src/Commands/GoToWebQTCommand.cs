@@ -4,10 +4,10 @@ namespace Bratatra.dQ.Client.Commands
     using System.Text.RegularExpressions;
     using System.Windows.Forms;
     using Bratatra.dQ.Client.Branding;
-    using Bratatra.dQ.Client.Configuration;
     using Bratatra.dQ.Client.Extensions;
     using Bratatra.dQ.Client.ModusQuarantine;
     using Bratatra.dQ.Client.Properties;
+    using Bratatra.dQ.DataContracts;
     using Bratatra.Framework.Core.Log.Interface;
 
     /// <summary>

@@ -90,22 +90,22 @@ namespace Bratatra.dQ.Client.Commands
                 string message = _messageSuccess;
                 switch (response)
                 {
-                    case ServerResponse.Duplicate:
+                    case ServerResponse.AlreadyInList:
                         message = _messageAlreadyInList;
                         break;
 
-                    case ServerResponse.QuotaLimit:
+                    case ServerResponse.QuotaExceeded:
                         message = _messageQuotaExceeded;
                         break;
 
-                    case ServerResponse.Error:
+                    case ServerResponse.Failure:
                         message = _messageError;
                         break;
                 }
 
                 // Only non-successful outcomes are shown; any response value not listed in the
                 // switch reports _messageSuccess.
-                if (response != ServerResponse.Successful)
+                if (response != ServerResponse.Success)
                     NotifyManager.This.Debug(_captionError, message);
             }
             catch (CommunicationException e)

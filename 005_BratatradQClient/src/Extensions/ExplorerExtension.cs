@@ -335,12 +335,12 @@ namespace Bratatra.dQ.Client.Extensions
     {
         public static void PostDebug(this ILogInterface pLogInterface, LogCategoryType pCategory, string pMessage)
     {
-        pLogInterface.PostLog(ClientManager.This, pCategory.ToString(), LogSeverityType.Debug, pMessage);
+        pLogInterface.PostLog(ClientManager.This, pCategory.ToString(), LogSeverityType.DebugInfo, pMessage);
     }
 
     public static void PostDebug(this ILogInterface pLogInterface, LogCategoryType pCategory, string pMessage, Exception pException)
     {
-        pLogInterface.PostLog(ClientManager.This, pCategory.ToString(), LogSeverityType.Debug, pMessage, pException);
+        pLogInterface.PostLog(ClientManager.This, pCategory.ToString(), LogSeverityType.DebugInfo, pMessage, pException);
     }
 
     public static void PostError(this ILogInterface pLogInterface, LogCategoryType pCategory, string pMessage)

@@ -78,7 +78,7 @@ namespace Bratatra.dQ.Client.Extensions
             try
             {
                 // Office 2003 lacks GetExchangeUser, so the MAPI proxy resolves the address there.
-                if (ClientManager.This.Version == VersionType.Office2003)
+                if (ClientManager.This.Version == VersionType.Outlook2003)
                 {
                     return ClientManager.This.MapiProxy.GetExchangeSmtpAddress(pMailItem);
                 }
@@ -341,7 +341,7 @@ namespace Bratatra.dQ.Client.Extensions
         /// <param name="pMailItem"></param>
         public static void PermanentlyDelete(this MailItem pMailItem)
         {
-            if (ClientManager.This.Version == VersionType.Office2003)
+            if (ClientManager.This.Version == VersionType.Outlook2003)
             {
                 pMailItem.PermanentlyDelete2003();
                 return;
@@ -410,7 +410,7 @@ namespace Bratatra.dQ.Client.Extensions
         /// <param name="pMailItem">The mail item.</param>
         public static string GetSearchKey(this MailItem pMailItem)
         {
-            if (ClientManager.This.Version == VersionType.Office2003)
+            if (ClientManager.This.Version == VersionType.Outlook2003)
             {
                 // Office 2003 has no PropertyAccessor, so an empty key is returned there.
                 // Elsewhere a failed read returns null, not empty.
@@ -434,7 +434,7 @@ namespace Bratatra.dQ.Client.Extensions
         {
             // For Office 2003 the subject-based path is used instead, and without a source folder
             // there is nothing to match against.
-            if (pMailFolder == null || ClientManager.This.Version == VersionType.Office2003)
+            if (pMailFolder == null || ClientManager.This.Version == VersionType.Outlook2003)
             {
                 return;
             }

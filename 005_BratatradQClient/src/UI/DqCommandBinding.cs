@@ -287,7 +287,7 @@ namespace Bratatra.dQ.Client.UI
                 //
                 // Bug in Office 2003 labels not updating unless control state is changed.
                 //
-                if (ClientManager.This.Version == VersionType.Office2003)
+                if (ClientManager.This.Version == VersionType.Outlook2003)
                 {
                     _commandBarButton.Enabled = !_commandBarButton.Enabled;
                     _commandBarButton.Enabled = !_commandBarButton.Enabled;

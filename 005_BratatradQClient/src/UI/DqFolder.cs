@@ -7,11 +7,7 @@ using Bratatra.Framework.Core.Delegates;
 using Bratatra.Framework.Core.Extensions;
 using Bratatra.Framework.Core.Log.Interface;
 using Bratatra.Framework.Email;
-using Bratatra.Framework.Email.Parser.Generic;
-using Bratatra.Framework.Email.Parser.Mime;
-using Bratatra.Framework.Email.Parser.Mime.Header;
 using Bratatra.Framework.Office;
-using Bratatra.Framework.Office.Extensions;
 
 namespace Bratatra.dQ.Client.UI
 {

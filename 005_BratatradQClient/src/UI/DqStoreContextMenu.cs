@@ -6,7 +6,6 @@ using Bratatra.Framework.Core.Log.Interface;
 using Office = Microsoft.Office.Core;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using Bratatra.Framework.Core.Extensions;
-using Bratatra.Framework.Applications.AddIn.Common.Decorator;
 using Bratatra.dQ.Client.Extensions;
 
 namespace Bratatra.dQ.Client.UI

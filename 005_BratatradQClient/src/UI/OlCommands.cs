@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using Bratatra.Framework.Core.Log.Interface;
 using Bratatra.Framework.Office;
-using Bratatra.Framework.Office.Extensions;
-using Bratatra.Framework.Office.Uir;
 using VersionType = Bratatra.dQ.DataContracts.VersionType;
 
 namespace Bratatra.dQ.Client.UI
@@ -18,7 +16,7 @@ namespace Bratatra.dQ.Client.UI
         {
             List<CommandBarControl> commands = new List<CommandBarControl>();
 
-            Type enumType = (ClientManager.This.Version == VersionType.Office2003) ? typeof(Disabled2003CommandType) : typeof(Disabled2007CommandType);
+            Type enumType = (ClientManager.This.Version == VersionType.Outlook2003) ? typeof(Disabled2003CommandType) : typeof(Disabled2007CommandType);
 
             //
             // Find commands by ID number on the "_CommandBars" object.  Store found commands in a list.
