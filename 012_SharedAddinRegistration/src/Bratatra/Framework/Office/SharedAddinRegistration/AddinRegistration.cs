@@ -122,7 +122,7 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
             string new_line = "\r\n";
 
             string info = "Bratatra Ms Office Shared Addin registration tool" + new_line + "Usage:" + new_line;
-            info += "/u [full-path-to-client-assembly] [user-SID] to remove registry keys" + new_line;
+            info += "/u [full-path-to-client-assembly] [user-SID] [branding] to remove registry keys" + new_line;
             info += "[full-path-to-client-assembly] [branding (ex: Bratatra)] [user-SID] [EnableOutlookNonDefaultStoreScript (true|false)] to register the Outlook addin for a user";
 
             Console.WriteLine(info);
@@ -184,6 +184,7 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
                     // is not trimmed here.
                     cmdParams.UserSid = WindowsIdentity.GetCurrent().User.ToString();
                 }
+                cmdParams.Branding = args.Length >= 4 ? args[3] : null;
             }
             else if (args.Length >= 2)
             {      
@@ -523,7 +524,7 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
             Microsoft.Win32.RegistryKey udKey = OpenRegistryKeyForSid(userSid);
             // throwOnMissingSubKey false makes removal a no-op for keys that were never created.
             udKey.DeleteSubKeyTree(String.Format(@"Software\Classes\{0}CLSID\{{{1}}}", platformPath, addinType.GUID), false);
-            udKey.DeleteSubKeyTree(String.Format(@"SOFTWARE\Classes\{0}{1}", platformPath, addinType.FullName), false);
+            udKey.DeleteSubKeyTree(String.Format(@"SOFTWARE\Classes\{0}{1}", platformPath, GetProgId(addinType)), false);
             udKey.DeleteSubKeyTree(String.Format(@"Software\{0}\{1}", branding, addInProductName), false);
         }
 
@@ -574,8 +575,8 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
         // Returns true if the Outlook application is registered.
         private bool IsOutlookInstalled()
         {
-            // Passing false returns null instead of throwing when the ProgID is not registered.
-            return Type.GetTypeFromProgID("Outlook.Application", false) != null;
+            // Outlook registers its ProgId with its CLSID under HKEY_CLASSES_ROOT.
+            return Registry.ClassesRoot.OpenSubKey(@"Outlook.Application\CLSID") != null;
         }
         #endregion Private Methods
 
