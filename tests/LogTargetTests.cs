@@ -32,7 +32,7 @@ namespace Bratatra.Framework.Tests
         {
             LogService lService = new LogService();
             ServiceHost lHost = new ServiceHost(lService);
-            lHost.AddServiceEndpoint(typeof(ILogServiceContract), new BasicHttpBinding(), "http://localhost:8731/LogService")
+            lHost.AddServiceEndpoint(typeof(ILogServiceContract), new BasicHttpBinding(), "http://127.0.0.1:8732/LogService")
                 .Contract.Namespace = "http://bratatra.com";
             lHost.Open();
             try

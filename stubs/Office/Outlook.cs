@@ -549,7 +549,7 @@ namespace Microsoft.Office.Interop.Outlook
                 string lProperty = lMatch.Groups[1].Value;
                 string lValue = lMatch.Groups[2].Value;
                 lValue = lValue.StartsWith("'") ? lValue.Substring(1, lValue.Length - 2).Replace("''", "'") : lValue;
-                lConditions.Add(lItem => string.Equals(Convert.ToString(typeof(MailItem).GetProperty(lProperty).GetValue(lItem, null)), lValue, StringComparison.OrdinalIgnoreCase));
+                lConditions.Add(lItem => string.Equals(Convert.ToString(typeof(MailItem).GetProperty(lProperty, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase).GetValue(lItem, null)), lValue, StringComparison.OrdinalIgnoreCase));
             }
             Func<MailItem, bool> lFilter = _filter;
             return new Items(_folder, lItem => lFilter(lItem) && lConditions.All(lCondition => lCondition(lItem)));

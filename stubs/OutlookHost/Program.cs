@@ -493,7 +493,7 @@ namespace OutlookHost
                 }
                 if (lRunning)
                     lDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { lHost.Quit(); lRunning = false; }));
-                lDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => lDispatcher.InvokeShutdown()));
+                lDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(System.Windows.Forms.Application.ExitThread));
             });
             lInput.IsBackground = true;
 
@@ -503,19 +503,26 @@ namespace OutlookHost
                 Console.WriteLine("> ");
                 lInput.Start();
             }));
-            // Mono's Dispatcher raises no UnhandledException: an exception the add-in leaves on the
-            // dispatcher ends Run, so it is printed and the loop goes on, as Outlook's does.
-            while (!lDispatcher.HasShutdownStarted)
+            // Outlook's UI thread runs one message loop for its windows and the dispatcher: here a
+            // Windows Forms loop whose timer lets the dispatcher run what was posted to it. Mono's
+            // Dispatcher raises no UnhandledException, so what the add-in leaves unhandled on the
+            // dispatcher is printed, and the loop goes on.
+            System.Windows.Forms.Timer lPump = new System.Windows.Forms.Timer { Interval = 20 };
+            lPump.Tick += (pSender, pArgs) =>
             {
                 try
                 {
-                    Dispatcher.Run();
+                    DispatcherFrame lFrame = new DispatcherFrame();
+                    lDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => lFrame.Continue = false));
+                    Dispatcher.PushFrame(lFrame);
                 }
                 catch (Exception lException)
                 {
                     Console.WriteLine("unhandled on the UI thread: " + (lException.InnerException ?? lException).Message);
                 }
-            }
+            };
+            lPump.Start();
+            System.Windows.Forms.Application.Run();
             return 0;
         }
     }

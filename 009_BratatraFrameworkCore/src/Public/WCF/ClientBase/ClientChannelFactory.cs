@@ -14,29 +14,25 @@ namespace Bratatra.Framework.Core.Public.WCF.ClientBase
     /// <typeparam name="T">The contract.</typeparam>
     public class ClientChannelFactory<T> : ChannelFactory<T>
     {
-        private readonly string _configurationPath;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="ClientChannelFactory{T}"/> class.
         /// </summary>
         /// <param name="pConfigurationPath">The full path of the WCF configuration file.</param>
         public ClientChannelFactory(string pConfigurationPath)
-            : base(typeof(T))
+            : base(CreateEndpoint(pConfigurationPath))
         {
-            _configurationPath = pConfigurationPath;
-            InitializeEndpoint((string)null, null);
         }
 
-        protected override ServiceEndpoint CreateDescription()
+        private static ServiceEndpoint CreateEndpoint(string pConfigurationPath)
         {
-            ServiceEndpoint lServiceEndpoint = base.CreateDescription();
+            ContractDescription lContract = ContractDescription.GetContract(typeof(T));
             System.Configuration.Configuration lConfiguration = ConfigurationManager.OpenMappedExeConfiguration(
-                new ExeConfigurationFileMap { ExeConfigFilename = _configurationPath }, ConfigurationUserLevel.None);
+                new ExeConfigurationFileMap { ExeConfigFilename = pConfigurationPath }, ConfigurationUserLevel.None);
             ServiceModelSectionGroup lServiceModel = ServiceModelSectionGroup.GetSectionGroup(lConfiguration);
 
             foreach (ChannelEndpointElement lEndpoint in lServiceModel.Client.Endpoints)
             {
-                if (lEndpoint.Contract != lServiceEndpoint.Contract.ConfigurationName)
+                if (lEndpoint.Contract != lContract.ConfigurationName)
                     continue;
 
                 BindingCollectionElement lBindings = lServiceModel.Bindings[lEndpoint.Binding];
@@ -46,12 +42,10 @@ namespace Bratatra.Framework.Core.Public.WCF.ClientBase
                     if (lBindingConfiguration.Name == lEndpoint.BindingConfiguration)
                         lBindingConfiguration.ApplyConfiguration(lBinding);
                 }
-                lServiceEndpoint.Binding = lBinding;
-                lServiceEndpoint.Address = new EndpointAddress(lEndpoint.Address);
-                return lServiceEndpoint;
+                return new ServiceEndpoint(lContract, lBinding, new EndpointAddress(lEndpoint.Address));
             }
 
-            throw new InvalidOperationException(string.Format("No endpoint for {0} in {1}", lServiceEndpoint.Contract.ConfigurationName, _configurationPath));
+            throw new InvalidOperationException(string.Format("No endpoint for {0} in {1}", lContract.ConfigurationName, pConfigurationPath));
         }
     }
 }
