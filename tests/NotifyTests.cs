@@ -20,8 +20,7 @@ namespace Bratatra.Framework.Tests
         private static readonly Lazy<Dispatcher> __dispatcher = new Lazy<Dispatcher>(StartDispatcher);
 
         /// <summary>
-        /// The one thread running a dispatcher, as the add-in's UI thread; Mono's Windows Forms
-        /// keeps to one.
+        /// The one UI thread, running the host's message loop; Mono's Windows Forms keeps to one.
         /// </summary>
         internal static Dispatcher Dispatcher
         {
@@ -54,7 +53,7 @@ namespace Bratatra.Framework.Tests
             {
                 lDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
                 lStarted.Set();
-                System.Windows.Threading.Dispatcher.Run();
+                OutlookHost.Program.RunMessageLoop(lDispatcher);
             });
             lThread.IsBackground = true;
             lThread.SetApartmentState(ApartmentState.STA);

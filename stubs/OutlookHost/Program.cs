@@ -440,6 +440,33 @@ namespace OutlookHost
     public static class Program
     {
         /// <summary>
+        /// Runs the UI thread's message loop until ExitThread: Outlook's UI thread runs one loop for
+        /// its windows and the dispatcher, here a Windows Forms loop whose timer lets the dispatcher
+        /// run what was posted to it. Mono's Dispatcher raises no UnhandledException, so what the
+        /// add-in leaves unhandled on the dispatcher is printed, and the loop goes on.
+        /// </summary>
+        public static void RunMessageLoop(Dispatcher pDispatcher)
+        {
+            System.Windows.Forms.Timer lPump = new System.Windows.Forms.Timer { Interval = 20 };
+            lPump.Tick += (pSender, pArgs) =>
+            {
+                try
+                {
+                    DispatcherFrame lFrame = new DispatcherFrame();
+                    pDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => lFrame.Continue = false));
+                    Dispatcher.PushFrame(lFrame);
+                }
+                catch (Exception lException)
+                {
+                    Console.WriteLine("unhandled on the UI thread: " + (lException.InnerException ?? lException).Message);
+                }
+            };
+            lPump.Start();
+            System.Windows.Forms.Application.Run();
+            lPump.Stop();
+        }
+
+        /// <summary>
         /// OutlookHost install SID | OutlookHost address SID mail-drop-folder [data-folder]
         /// </summary>
         [STAThread]
@@ -503,26 +530,7 @@ namespace OutlookHost
                 Console.WriteLine("> ");
                 lInput.Start();
             }));
-            // Outlook's UI thread runs one message loop for its windows and the dispatcher: here a
-            // Windows Forms loop whose timer lets the dispatcher run what was posted to it. Mono's
-            // Dispatcher raises no UnhandledException, so what the add-in leaves unhandled on the
-            // dispatcher is printed, and the loop goes on.
-            System.Windows.Forms.Timer lPump = new System.Windows.Forms.Timer { Interval = 20 };
-            lPump.Tick += (pSender, pArgs) =>
-            {
-                try
-                {
-                    DispatcherFrame lFrame = new DispatcherFrame();
-                    lDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => lFrame.Continue = false));
-                    Dispatcher.PushFrame(lFrame);
-                }
-                catch (Exception lException)
-                {
-                    Console.WriteLine("unhandled on the UI thread: " + (lException.InnerException ?? lException).Message);
-                }
-            };
-            lPump.Start();
-            System.Windows.Forms.Application.Run();
+            RunMessageLoop(lDispatcher);
             return 0;
         }
     }
