@@ -144,13 +144,18 @@ namespace Bratatra.Framework.Tests
         }
 
         /// <summary>
-        /// Waits until the server printed the text.
+        /// Waits until the server printed the text the number of times given.
         /// </summary>
-        public bool ServerSaid(string pText, int pSeconds = 90)
+        public bool ServerSaid(string pText, int pTimes = 1)
         {
-            for (int i = 0; i < pSeconds * 4 && !ServerOutput.Contains(pText); i++)
+            for (int i = 0; i < 360 && Times(pText) < pTimes; i++)
                 Thread.Sleep(250);
-            return ServerOutput.Contains(pText);
+            return Times(pText) >= pTimes;
+        }
+
+        public int Times(string pText)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(ServerOutput, System.Text.RegularExpressions.Regex.Escape(pText)).Count;
         }
 
         public string Quit()
