@@ -18,7 +18,7 @@ namespace Bratatra.Framework.Tests
     {
         public const string User = "user1@example.com";
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-        private static readonly string SampleData = Path.Combine(Bin, "..", "..", "..", "..", "stubs", "QuarantineServer", "SampleData");
+        public static readonly string SampleData = Path.Combine(Bin, "..", "..", "..", "..", "stubs", "QuarantineServer", "SampleData");
 
         private readonly StringBuilder _serverOutput = new StringBuilder();
         private List<ServiceHost> _serverHosts;
@@ -65,7 +65,7 @@ namespace Bratatra.Framework.Tests
             _serverHosts = null;
         }
 
-        private static void CopyFolder(string pFrom, string pTo)
+        public static void CopyFolder(string pFrom, string pTo)
         {
             Directory.CreateDirectory(pTo);
             foreach (string lFile in Directory.GetFiles(pFrom))

@@ -40,7 +40,7 @@ namespace Bratatra.Framework.Tests
                 catch (Exception exception) { lException = exception; }
                 finally { lDone.Set(); }
             }));
-            Assert.True(lDone.WaitOne(30000), "the dispatcher ran the action");
+            Assert.True(lDone.WaitOne(180000), "the dispatcher ran the action");
             if (lException != null)
                 throw new Exception("On the dispatcher", lException);
         }

@@ -637,10 +637,14 @@ namespace Microsoft.Office.Interop.Outlook
 
         public View Add(string Name, OlViewType ViewType, OlViewSaveOption SaveOption)
         {
+            // Outlook's table view: its columns, its sort order and its arrangement.
             string lXml = "<?xml version=\"1.0\"?><view type=\"table\"><viewname>" + Name + "</viewname><viewstyle>table-layout:fixed</viewstyle>"
-                + "<column><heading>From</heading><prop>urn:schemas:httpmail:fromname</prop></column>"
-                + "<column><heading>Subject</heading><prop>urn:schemas:httpmail:subject</prop></column>"
-                + "<column><heading>Received</heading><prop>urn:schemas:httpmail:datereceived</prop></column></view>";
+                + "<column><heading>From</heading><prop>urn:schemas:httpmail:fromname</prop><type>string</type><width>120</width></column>"
+                + "<column><heading>Subject</heading><prop>urn:schemas:httpmail:subject</prop><type>string</type><width>300</width></column>"
+                + "<column><heading>Received</heading><prop>urn:schemas:httpmail:datereceived</prop><type>datetime</type><width>120</width></column>"
+                + "<column><heading>Size</heading><prop>http://schemas.microsoft.com/mapi/id/{00020328-0000-0000-C000-000000000046}/8ff00003</prop><type>i4</type><width>60</width></column>"
+                + "<orderby><order><heading>Received</heading><prop>urn:schemas:httpmail:datereceived</prop><type>datetime</type><sort>desc</sort></order></orderby>"
+                + "<arrangement><autogroup>1</autogroup><collapsed>0</collapsed></arrangement></view>";
             View lView = new View { Name = Name, XML = lXml, DefaultXML = lXml };
             _views.Add(lView);
             return lView;

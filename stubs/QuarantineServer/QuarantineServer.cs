@@ -193,7 +193,7 @@ namespace QuarantineServer
     /// <summary>
     /// Signing in: the public key, passwords, tokens and the verification mail.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     public class Authenticator : IUserNamePasswordAuthenticator
     {
         private readonly Store _store;
@@ -234,9 +234,11 @@ namespace QuarantineServer
         public ServerResponse sendAuthenticationEmail(UserNamePasswordCredentials credentials)
         {
             User lUser = _store.User(credentials.Username);
-            _store.Print(string.Format("sendAuthenticationEmail {0}: {1}", credentials.Username, lUser == null ? "unknown user" : "sent"));
             if (lUser == null)
+            {
+                _store.Print(string.Format("sendAuthenticationEmail {0}: unknown user", credentials.Username));
                 return ServerResponse.Failure;
+            }
 
             TokenCredentials lToken = _store.IssueToken(lUser.Address);
             MimeMessage lMail = new MimeMessage();
@@ -247,6 +249,7 @@ namespace QuarantineServer
             lMail.Headers.Add("X-dQ-Authenticator", lToken.Authenticator);
             lMail.Body = new TextPart("plain") { Text = "This mail signs your Outlook in to the quarantine. It is deleted once read." };
             _store.Drop(lMail);
+            _store.Print(string.Format("sendAuthenticationEmail {0}: sent", credentials.Username));
             return ServerResponse.Success;
         }
     }
@@ -254,7 +257,7 @@ namespace QuarantineServer
     /// <summary>
     /// The quarantine of the token's user.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     public class Quarantine : IModusQuarantine
     {
         private readonly Store _store;
@@ -453,7 +456,7 @@ namespace QuarantineServer
     /// <summary>
     /// The log service LogToServer posts to: entries are appended to log.txt in the data folder.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, UseSynchronizationContext = false)]
     public class LogService : ILogServiceContract
     {
         private readonly Store _store;

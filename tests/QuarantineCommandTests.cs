@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Text;
+using System.Threading;
+using Bratatra.dQ.Client;
+using Bratatra.dQ.Client.Authentication;
+using Xunit;
+
+namespace Bratatra.Framework.Tests
+{
+    /// <summary>
+    /// The add-in started in this process by the host, as Outlook starts it, signed in to the
+    /// quarantine server: the commands behind the licence run here, with the test's own call to set
+    /// the licence.
+    /// </summary>
+    public class AddInFixture : IDisposable
+    {
+        private readonly StringBuilder _serverOutput = new StringBuilder();
+        private readonly List<ServiceHost> _serverHosts;
+        private readonly OutlookHost.Host _host;
+        private StringWriter _hostOutput = new StringWriter();
+        private int _mails;
+
+        public string DataFolder { get; private set; }
+        public string MailDrop { get; private set; }
+
+        public string ServerOutput { get { lock (_serverOutput) return _serverOutput.ToString(); } }
+
+        public AddInFixture()
+        {
+            string lBin = AppDomain.CurrentDomain.BaseDirectory;
+            string lFolder = Path.Combine(Path.GetTempPath(), "dq-" + Guid.NewGuid().ToString("N"));
+            DataFolder = Path.Combine(lFolder, "data");
+            MailDrop = Path.Combine(lFolder, "maildrop");
+            HostSession.CopyFolder(HostSession.SampleData, DataFolder);
+            // The add-in's own settings, store and WCF configuration start afresh.
+            File.Copy(Path.Combine(lBin, "..", "..", "..", "..", "005_BratatradQClient", "Client_dQ.dll.config"), Path.Combine(lBin, "Client_dQ.dll.config"), true);
+            string lStorage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bratatra", "directQuarantine");
+            if (Directory.Exists(lStorage))
+                foreach (string lFile in Directory.GetFiles(lStorage).Where(lFile => !lFile.EndsWith(".log")))
+                    File.Delete(lFile);
+
+            _serverHosts = QuarantineServer.Program.Open(new QuarantineServer.Store(DataFolder, MailDrop, "http://127.0.0.1:8732/", new ServerWriter(_serverOutput)), 8732);
+            string lSid = "S-1-5-21-" + Math.Abs(lFolder.GetHashCode());
+            OutlookHost.Host.Install(lSid);
+            System.Reflection.Assembly.Load("Bratatra.Framework.Office.SharedAddinRegistration").GetType("Bratatra.Framework.Office.SharedAddinRegistration.AddinRegistration").GetMethod("Main", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { new[] { Path.Combine(lBin, "Client_dQ.dll"), "Bratatra", lSid } });
+
+            // Notices show in balloons, which do not block the UI thread.
+            Bratatra.Framework.Core.Configuration.ConfigurationInterop.SetSettingValue("Bratatra.Framework.Notify.NotifyMode", "Balloon", false);
+            _host = new OutlookHost.Host(_hostOutput);
+            NotifyTests.RunOnDispatcher(() => _host.Start(HostSession.User, lSid, MailDrop, Path.Combine(lFolder, "outlook")));
+            WaitFor(() => ServerOutput.Contains("sendAuthenticationEmail"));
+            Run("sendreceive");
+            WaitFor(() => AuthenticationManager.This.CurrentState.Authenticated);
+            // The first synchronisation pages through the sample quarantine until it is complete.
+            WaitFor(() => true.Equals(Bratatra.Framework.Core.Configuration.ConfigurationInterop.GetSettingValue("directQuarantine.Server.IsFirstTimeSyncFinished")), 120);
+        }
+
+        public static void WaitFor(Func<bool> pCondition, int pSeconds = 60)
+        {
+            DateTime lEnd = DateTime.Now.AddSeconds(pSeconds);
+            while (DateTime.Now < lEnd && !pCondition())
+                Thread.Sleep(200);
+            Assert.True(pCondition(), "waited for " + pCondition.Method.Name);
+        }
+
+        /// <summary>
+        /// Runs a host command on the UI thread and returns what it printed.
+        /// </summary>
+        public string Run(string pCommand)
+        {
+            string lOutput = null;
+            NotifyTests.RunOnDispatcher(() =>
+            {
+                _hostOutput.GetStringBuilder().Clear();
+                _host.Run(pCommand);
+                lOutput = _hostOutput.ToString();
+            });
+            return lOutput;
+        }
+
+        /// <summary>
+        /// Puts a mail into the user's quarantine on the server, lets the add-in synchronise it
+        /// (entering the quarantine folder asks for a sync) and returns its number in the folder.
+        /// </summary>
+        public int Quarantine(string pSubject, string pFrom, string pCategory, string pConfidence = "High")
+        {
+            int lMail = Interlocked.Increment(ref _mails);
+            File.WriteAllText(Path.Combine(DataFolder, HostSession.User, "t" + lMail + ".eml"), string.Format(
+                "From: {0}\r\nTo: {1}\r\nSubject: {2}\r\nDate: {3:r}\r\nX-dQ-Category: {4}\r\nX-dQ-Confidence: {5}\r\nContent-Type: text/html\r\n\r\n<p>{2} body</p>\r\n",
+                pFrom, HostSession.User, pSubject, DateTime.UtcNow.AddMinutes(lMail), pCategory, pConfidence));
+            WaitFor(() =>
+            {
+                Run("switch user1@example.com/Inbox");
+                Run("switch Bratatra/directQuarantine");
+                Thread.Sleep(1000);
+                return Run("items").Contains(pSubject);
+            });
+            return Items().IndexOf(pSubject) + 1;
+        }
+
+        /// <summary>
+        /// Delivers a normal mail to the user's Inbox through the mail drop and returns its number
+        /// there, with the Inbox the current folder.
+        /// </summary>
+        public int Deliver(string pSubject, string pFrom)
+        {
+            File.WriteAllText(Path.Combine(MailDrop, Guid.NewGuid().ToString("N") + ".eml"), string.Format(
+                "From: {0}\r\nTo: {1}\r\nSubject: {2}\r\nContent-Type: text/plain\r\n\r\n{2} body\r\n", pFrom, HostSession.User, pSubject));
+            Run("sendreceive");
+            Run("switch user1@example.com/Inbox");
+            return Items().IndexOf(pSubject) + 1;
+        }
+
+        public List<string> Items()
+        {
+            return Run("items").Split('\n').Where(lLine => lLine.Contains(" | from: ")).Select(lLine => lLine.Substring(lLine.IndexOf(". ") + 2, lLine.IndexOf(" | from: ") - lLine.IndexOf(". ") - 2)).ToList();
+        }
+
+        /// <summary>
+        /// The test's own call: the licence server refuses, so tests of what lies behind the licence
+        /// set the licence state themselves.
+        /// </summary>
+        public void License()
+        {
+            LicenseManager.This.IsLicensed = true;
+            WaitFor(() => LicenseManager.This.IsLicensed == true);
+            Run("folders");
+        }
+
+        public void Dispose()
+        {
+            _serverHosts.ForEach(lHost => lHost.Close());
+            Run("quit");
+        }
+
+        private class ServerWriter : StringWriter
+        {
+            private readonly StringBuilder _output;
+            public ServerWriter(StringBuilder pOutput) { _output = pOutput; }
+            public override void WriteLine(string pValue) { lock (_output) _output.AppendLine(pValue); }
+        }
+    }
+
+    public class QuarantineCommandTests : IClassFixture<AddInFixture>
+    {
+        private readonly AddInFixture _addIn;
+
+        public QuarantineCommandTests(AddInFixture pAddIn)
+        {
+            _addIn = pAddIn;
+        }
+
+        [Fact]
+        public void ReleaseDeliversTheMailAndRemovesItFromTheQuarantine()
+        {
+            int lMail = _addIn.Quarantine("Release me", "sender@release.example", "PlainSpam");
+            _addIn.License();
+            _addIn.Run("select " + lMail);
+            Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: True", _addIn.Run("menu item"));
+
+            _addIn.Run("menuclick item ReleaseCommand");
+
+            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("ReleaseOnly: Success"));
+            AddInFixture.WaitFor(() => !_addIn.Items().Contains("Release me"));
+            _addIn.Run("sendreceive");
+            Assert.Contains("Release me", _addIn.Run("items user1@example.com/Inbox"));
+        }
+
+        [Fact]
+        public void CategoriesTheRulesForbidCannotBeReleasedAndPhishingAsksTheServer()
+        {
+            int lClean = _addIn.Quarantine("Clean pass", "partner@clean.example", "CleanPass");
+            _addIn.License();
+            _addIn.Run("select " + lClean);
+            Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: False", _addIn.Run("menu item"));
+
+            int lPhishing = _addIn.Quarantine("Phishing mail", "bank@phish.example", "Phishing");
+            _addIn.License();
+            _addIn.Run("select " + lPhishing);
+            Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: False", _addIn.Run("menu item"));
+            Assert.Contains("CanReleasePhishing user1@example.com: False", _addIn.ServerOutput);
+        }
+
+        [Fact]
+        public void TrustAndBlockPutTheSenderInTheServersLists()
+        {
+            int lMail = _addIn.Quarantine("Trust me", "friend@trust.example", "SpamLowScore", "Low");
+            _addIn.License();
+            _addIn.Run("select " + lMail);
+            _addIn.Run("menuclick item TrustSenderCommand");
+            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: Success"));
+            _addIn.Run("menuclick item TrustSenderCommand");
+            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: AlreadyInList"));
+
+            int lNormal = _addIn.Deliver("Unwanted offer", "pest@block.example");
+            _addIn.License();
+            _addIn.Run("select " + lNormal);
+            _addIn.Run("menuclick item BlockSenderCommand");
+            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("add to blocked user1@example.com pest@block.example: Success"));
+        }
+
+        [Fact]
+        public void ReportAsSpamSendsTheMailToTheReportAddressAndDeletesIt()
+        {
+            int lMail = _addIn.Deliver("Spam to report", "spammer@report.example");
+            _addIn.License();
+            _addIn.Run("select " + lMail);
+            _addIn.Run("menuclick item ReportAsSpamCommand");
+
+            string lReport = null;
+            AddInFixture.WaitFor(() => (lReport = Directory.GetFiles(_addIn.MailDrop).Select(File.ReadAllText).FirstOrDefault(lText => lText.Contains("reportspam@bratatra.example"))) != null);
+            Assert.Contains("Spam to report", lReport);
+            Assert.Contains("Content-Disposition: attachment", lReport);
+            Assert.Contains("Spam to report", _addIn.Run("items user1@example.com/Deleted Items"));
+        }
+
+        [Fact]
+        public void SelectingAQuarantinedMailFetchesItsBodyOnce()
+        {
+            int lMail = _addIn.Quarantine("Read my body", "writer@body.example", "PlainSpam");
+            _addIn.License();
+            _addIn.Run("select " + lMail);
+            AddInFixture.WaitFor(() => _addIn.Run("body " + lMail).Contains("<p>Read my body body</p>"));
+            Assert.Contains("attachment: Attachments.htm", _addIn.Run("body " + lMail));
+        }
+
+        [Fact]
+        public void EmptyingTheQuarantineDeletesItsMailsHereAndOnTheServer()
+        {
+            _addIn.Quarantine("Empty me", "someone@empty.example", "PlainSpam");
+            _addIn.License();
+            _addIn.Run("menuclick folder EmptyQuarantineCommand");
+
+            AddInFixture.WaitFor(() => _addIn.Items().Count == 0);
+            AddInFixture.WaitFor(() => Directory.GetFiles(Path.Combine(_addIn.DataFolder, HostSession.User), "*.eml").Length == 0);
+        }
+
+        [Fact]
+        public void TheInventoryReachesTheServer()
+        {
+            _addIn.License();
+            NotifyTests.RunOnDispatcher(() => ClientManager.This.UpdateInventory());
+            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("updateInventory user1@example.com: version 3.0.314.24025, Outlook 16.0.0.0"));
+        }
+    }
+}
