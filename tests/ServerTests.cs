@@ -46,5 +46,44 @@ namespace Bratatra.Framework.Tests
                 lSession.Quit();
             }
         }
+
+        [Fact]
+        public void TheSpamReporterBrandHasNoStoreAndItsOwnRibbonAndMenu()
+        {
+            using (HostSession lSession = new HostSession("SpamReporter", false))
+            {
+                lSession.Start();
+                Assert.DoesNotContain("Bratatra/", lSession.Run("folders"));
+                string lRibbon = lSession.Run("ribbon");
+                Assert.Contains("GoToWebQTCommand", lRibbon);
+                Assert.DoesNotContain("GoToQTCommand", lRibbon);
+                string lMenu = lSession.Run("menu item");
+                Assert.Contains("ReportAsSpamCommand", lMenu);
+                Assert.DoesNotContain("ReleaseCommand", lMenu);
+                lSession.Quit();
+            }
+        }
+
+        [Fact]
+        public void ACloudBrandTrustsAndBlocksAsLicensedWithoutAStore()
+        {
+            using (HostSession lSession = new HostSession("SpamReporterCloud"))
+            {
+                lSession.Start();
+                Assert.True(lSession.ServerSaid("sendAuthenticationEmail user1@example.com: sent"));
+                lSession.Run("sendreceive");
+                Assert.True(lSession.ServerSaid("isValidToken user1@example.com: True"));
+                Assert.DoesNotContain("Bratatra/", lSession.Run("folders"));
+
+                File.WriteAllText(Path.Combine(lSession.MailDrop, "normal.eml"), "From: friend@cloud.example\r\nTo: user1@example.com\r\nSubject: Hello\r\n\r\nHello\r\n");
+                lSession.Run("sendreceive");
+                lSession.Run("switch user1@example.com/Inbox");
+                lSession.Run("select 1");
+                Assert.Contains("TrustSenderCommand | label: Trust sender | screentip: Add the sender to your trusted senders list of directQuarantine | visible: True | enabled: True", lSession.Run("menu item"));
+                lSession.Run("menuclick item TrustSenderCommand");
+                Assert.True(lSession.ServerSaid("add to trusted user1@example.com friend@cloud.example: Success"));
+                lSession.Quit();
+            }
+        }
     }
 }
