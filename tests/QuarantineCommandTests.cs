@@ -63,9 +63,10 @@ namespace Bratatra.Framework.Tests
         public static void WaitFor(Func<bool> pCondition, int pSeconds = 60)
         {
             DateTime lEnd = DateTime.Now.AddSeconds(pSeconds);
-            while (DateTime.Now < lEnd && !pCondition())
+            bool lDone;
+            while (!(lDone = pCondition()) && DateTime.Now < lEnd)
                 Thread.Sleep(200);
-            Assert.True(pCondition(), "waited for " + pCondition.Method.Name);
+            Assert.True(lDone, "waited for " + pCondition.Method.Name);
         }
 
         /// <summary>
@@ -113,6 +114,7 @@ namespace Bratatra.Framework.Tests
                 "From: {0}\r\nTo: {1}\r\nSubject: {2}\r\nContent-Type: text/plain\r\n\r\n{2} body\r\n", pFrom, HostSession.User, pSubject));
             Run("sendreceive");
             Run("switch user1@example.com/Inbox");
+            Assert.Contains(pSubject, Items());
             return Items().IndexOf(pSubject) + 1;
         }
 
@@ -127,9 +129,36 @@ namespace Bratatra.Framework.Tests
         /// </summary>
         public void License()
         {
+            // A synchronisation asks the licence server again, so it must be over first.
+            string lOutput;
+            do
+            {
+                lOutput = ServerOutput;
+                Thread.Sleep(3000);
+            }
+            while (lOutput != ServerOutput);
             LicenseManager.This.IsLicensed = true;
             WaitFor(() => LicenseManager.This.IsLicensed == true);
             Run("folders");
+        }
+
+        /// <summary>
+        /// Runs the command behind the licence until it took effect: the add-in asks the licence
+        /// server again on its own timer, so the licence is set again before each try.
+        /// </summary>
+        public void Licensed(string pSelection, string pCommand, Func<bool> pDone)
+        {
+            WaitFor(() =>
+            {
+                License();
+                if (pSelection != null)
+                    Run("select " + pSelection);
+                Run(pCommand);
+                DateTime lEnd = DateTime.Now.AddSeconds(15);
+                while (DateTime.Now < lEnd && !pDone())
+                    Thread.Sleep(250);
+                return pDone();
+            }, 120);
         }
 
         public void Dispose()
@@ -163,9 +192,7 @@ namespace Bratatra.Framework.Tests
             _addIn.Run("select " + lMail);
             Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: True", _addIn.Run("menu item"));
 
-            _addIn.Run("menuclick item ReleaseCommand");
-
-            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("ReleaseOnly: Success"));
+            _addIn.Licensed(lMail.ToString(), "menuclick item ReleaseCommand", () => _addIn.ServerOutput.Contains("ReleaseOnly: Success"));
             AddInFixture.WaitFor(() => !_addIn.Items().Contains("Release me"));
             _addIn.Run("sendreceive");
             Assert.Contains("Release me", _addIn.Run("items user1@example.com/Inbox"));
@@ -190,30 +217,19 @@ namespace Bratatra.Framework.Tests
         public void TrustAndBlockPutTheSenderInTheServersLists()
         {
             int lMail = _addIn.Quarantine("Trust me", "friend@trust.example", "SpamLowScore", "Low");
-            _addIn.License();
-            _addIn.Run("select " + lMail);
-            _addIn.Run("menuclick item TrustSenderCommand");
-            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: Success"));
-            _addIn.Run("menuclick item TrustSenderCommand");
-            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: AlreadyInList"));
+            _addIn.Licensed(lMail.ToString(), "menuclick item TrustSenderCommand", () => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: Success"));
+            _addIn.Licensed(lMail.ToString(), "menuclick item TrustSenderCommand", () => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: AlreadyInList"));
 
             int lNormal = _addIn.Deliver("Unwanted offer", "pest@block.example");
-            _addIn.License();
-            _addIn.Run("select " + lNormal);
-            _addIn.Run("menuclick item BlockSenderCommand");
-            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("add to blocked user1@example.com pest@block.example: Success"));
+            _addIn.Licensed(lNormal.ToString(), "menuclick item BlockSenderCommand", () => _addIn.ServerOutput.Contains("add to blocked user1@example.com pest@block.example: Success"));
         }
 
         [Fact]
         public void ReportAsSpamSendsTheMailToTheReportAddressAndDeletesIt()
         {
             int lMail = _addIn.Deliver("Spam to report", "spammer@report.example");
-            _addIn.License();
-            _addIn.Run("select " + lMail);
-            _addIn.Run("menuclick item ReportAsSpamCommand");
-
             string lReport = null;
-            AddInFixture.WaitFor(() => (lReport = Directory.GetFiles(_addIn.MailDrop).Select(File.ReadAllText).FirstOrDefault(lText => lText.Contains("reportspam@bratatra.example"))) != null);
+            _addIn.Licensed(lMail.ToString(), "menuclick item ReportAsSpamCommand", () => (lReport = Directory.GetFiles(_addIn.MailDrop).Select(File.ReadAllText).FirstOrDefault(lText => lText.Contains("reportspam@bratatra.example"))) != null);
             Assert.Contains("Spam to report", lReport);
             Assert.Contains("Content-Disposition: attachment", lReport);
             Assert.Contains("Spam to report", _addIn.Run("items user1@example.com/Deleted Items"));
@@ -223,9 +239,17 @@ namespace Bratatra.Framework.Tests
         public void SelectingAQuarantinedMailFetchesItsBodyOnce()
         {
             int lMail = _addIn.Quarantine("Read my body", "writer@body.example", "PlainSpam");
-            _addIn.License();
-            _addIn.Run("select " + lMail);
-            AddInFixture.WaitFor(() => _addIn.Run("body " + lMail).Contains("<p>Read my body body</p>"));
+            // The add-in asks the licence server again on its own timer, so the licence is set
+            // again before each try.
+            AddInFixture.WaitFor(() =>
+            {
+                _addIn.License();
+                _addIn.Run("select " + lMail);
+                DateTime lEnd = DateTime.Now.AddSeconds(15);
+                while (DateTime.Now < lEnd && !_addIn.Run("body " + lMail).Contains("<p>Read my body body</p>"))
+                    Thread.Sleep(250);
+                return _addIn.Run("body " + lMail).Contains("<p>Read my body body</p>");
+            });
             Assert.Contains("attachment: Attachments.htm", _addIn.Run("body " + lMail));
         }
 
@@ -233,19 +257,20 @@ namespace Bratatra.Framework.Tests
         public void EmptyingTheQuarantineDeletesItsMailsHereAndOnTheServer()
         {
             _addIn.Quarantine("Empty me", "someone@empty.example", "PlainSpam");
-            _addIn.License();
-            _addIn.Run("menuclick folder EmptyQuarantineCommand");
-
-            AddInFixture.WaitFor(() => _addIn.Items().Count == 0);
+            _addIn.Licensed(null, "menuclick folder EmptyQuarantineCommand", () => _addIn.Items().Count == 0);
             AddInFixture.WaitFor(() => Directory.GetFiles(Path.Combine(_addIn.DataFolder, HostSession.User), "*.eml").Length == 0);
         }
 
         [Fact]
         public void TheInventoryReachesTheServer()
         {
-            _addIn.License();
-            NotifyTests.RunOnDispatcher(() => ClientManager.This.UpdateInventory());
-            AddInFixture.WaitFor(() => _addIn.ServerOutput.Contains("updateInventory user1@example.com: version 3.0.314.24025, Outlook 16.0.0.0"));
+            AddInFixture.WaitFor(() =>
+            {
+                _addIn.License();
+                NotifyTests.RunOnDispatcher(() => ClientManager.This.UpdateInventory());
+                Thread.Sleep(3000);
+                return _addIn.ServerOutput.Contains("updateInventory user1@example.com: version 3.0.314.24025, Outlook 16.0.0.0");
+            });
         }
     }
 }

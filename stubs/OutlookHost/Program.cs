@@ -380,9 +380,9 @@ namespace OutlookHost
                         lMenuId = "ContextMenuStore";
                         Application.RaiseStoreContextMenuDisplay(lBar, Explorer.CurrentFolder.Store);
                     }
-                    if (lWords[0] == "menu")
-                        Show("Microsoft.Outlook.Explorer", ContextMenu(lMenuId), lContext);
-                    else
+                    // The menu is shown, its callbacks answered, before any of its entries is clicked.
+                    Show("Microsoft.Outlook.Explorer", ContextMenu(lMenuId), lContext);
+                    if (lWords[0] == "menuclick")
                         Click("Microsoft.Outlook.Explorer", ContextMenu(lMenuId), lContext, lMenu[1]);
                     break;
                 case "open":
