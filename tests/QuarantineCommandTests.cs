@@ -214,17 +214,6 @@ namespace Bratatra.Framework.Tests
         }
 
         [Fact]
-        public void TrustAndBlockPutTheSenderInTheServersLists()
-        {
-            int lMail = _addIn.Quarantine("Trust me", "friend@trust.example", "SpamLowScore", "Low");
-            _addIn.Licensed(lMail.ToString(), "menuclick item TrustSenderCommand", () => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: Success"));
-            _addIn.Licensed(lMail.ToString(), "menuclick item TrustSenderCommand", () => _addIn.ServerOutput.Contains("add to trusted user1@example.com friend@trust.example: AlreadyInList"));
-
-            int lNormal = _addIn.Deliver("Unwanted offer", "pest@block.example");
-            _addIn.Licensed(lNormal.ToString(), "menuclick item BlockSenderCommand", () => _addIn.ServerOutput.Contains("add to blocked user1@example.com pest@block.example: Success"));
-        }
-
-        [Fact]
         public void ReportAsSpamSendsTheMailToTheReportAddressAndDeletesIt()
         {
             int lMail = _addIn.Deliver("Spam to report", "spammer@report.example");

@@ -14,7 +14,9 @@ namespace Bratatra.Framework.Tests
     {
         public RuleTests()
         {
-            // The add-in's settings, as the add-in starts the core.
+            // The add-in's settings, as shipped and as the add-in starts the core.
+            string lBin = AppDomain.CurrentDomain.BaseDirectory;
+            System.IO.File.Copy(System.IO.Path.Combine(lBin, "..", "..", "..", "..", "005_BratatradQClient", "Client_dQ.dll.config"), System.IO.Path.Combine(lBin, "Client_dQ.dll.config"), true);
             Bratatra.Framework.Core.Application.CoreApplication.InitializeCore(Bratatra.Framework.Core.ApplicationType.directQuarantine, typeof(ClientManager).Assembly);
         }
 

@@ -82,6 +82,10 @@ namespace Bratatra.Framework.Tests
                 Assert.Contains("TrustSenderCommand | label: Trust sender | screentip: Add the sender to your trusted senders list of directQuarantine | visible: True | enabled: True", lSession.Run("menu item"));
                 lSession.Run("menuclick item TrustSenderCommand");
                 Assert.True(lSession.ServerSaid("add to trusted user1@example.com friend@cloud.example: Success"));
+                lSession.Run("menuclick item TrustSenderCommand");
+                Assert.True(lSession.ServerSaid("add to trusted user1@example.com friend@cloud.example: AlreadyInList"));
+                lSession.Run("menuclick item BlockSenderCommand");
+                Assert.True(lSession.ServerSaid("add to blocked user1@example.com friend@cloud.example: Success"));
                 lSession.Quit();
             }
         }
