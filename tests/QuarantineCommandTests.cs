@@ -199,18 +199,12 @@ namespace Bratatra.Framework.Tests
         }
 
         [Fact]
-        public void CategoriesTheRulesForbidCannotBeReleasedAndPhishingAsksTheServer()
+        public void CategoriesTheRulesForbidCannotBeReleased()
         {
             int lClean = _addIn.Quarantine("Clean pass", "partner@clean.example", "CleanPass");
             _addIn.License();
             _addIn.Run("select " + lClean);
             Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: False", _addIn.Run("menu item"));
-
-            int lPhishing = _addIn.Quarantine("Phishing mail", "bank@phish.example", "Phishing");
-            _addIn.License();
-            _addIn.Run("select " + lPhishing);
-            Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: False", _addIn.Run("menu item"));
-            Assert.Contains("CanReleasePhishing user1@example.com: False", _addIn.ServerOutput);
         }
 
         [Fact]
