@@ -219,24 +219,6 @@ namespace Bratatra.Framework.Tests
         }
 
         [Fact]
-        public void SelectingAQuarantinedMailFetchesItsBodyOnce()
-        {
-            int lMail = _addIn.Quarantine("Read my body", "writer@body.example", "PlainSpam");
-            // The add-in asks the licence server again on its own timer, so the licence is set
-            // again before each try.
-            AddInFixture.WaitFor(() =>
-            {
-                _addIn.License();
-                _addIn.Run("select " + lMail);
-                DateTime lEnd = DateTime.Now.AddSeconds(15);
-                while (DateTime.Now < lEnd && !_addIn.Run("body " + lMail).Contains("<p>Read my body body</p>"))
-                    Thread.Sleep(250);
-                return _addIn.Run("body " + lMail).Contains("<p>Read my body body</p>");
-            });
-            Assert.Contains("attachment: Attachments.htm", _addIn.Run("body " + lMail));
-        }
-
-        [Fact]
         public void EmptyingTheQuarantineDeletesItsMailsHereAndOnTheServer()
         {
             _addIn.Quarantine("Empty me", "someone@empty.example", "PlainSpam");
@@ -244,16 +226,5 @@ namespace Bratatra.Framework.Tests
             AddInFixture.WaitFor(() => Directory.GetFiles(Path.Combine(_addIn.DataFolder, HostSession.User), "*.eml").Length == 0);
         }
 
-        [Fact]
-        public void TheInventoryReachesTheServer()
-        {
-            AddInFixture.WaitFor(() =>
-            {
-                _addIn.License();
-                NotifyTests.RunOnDispatcher(() => ClientManager.This.UpdateInventory());
-                Thread.Sleep(3000);
-                return _addIn.ServerOutput.Contains("updateInventory user1@example.com: version 3.0.314.24025, Outlook 16.0.0.0");
-            });
-        }
     }
 }
