@@ -84,7 +84,7 @@ namespace Bratatra.Framework.WCF
             return null;
         }
 
-        private void Parse()
+        public void Parse()
         {
             // Behaviors are only handled after the extensions step, because service behaviors are
             // keyed by the name of the extension element it sets.
@@ -171,9 +171,9 @@ namespace Bratatra.Framework.WCF
 
             foreach (ServiceBehaviorElement lServiceBehaviorElement in lServiceBehaviorElements)
             {
-                // Adding the behavior only when its key is absent keeps repeated passes from
-                // inserting duplicates.
-                if (lServiceBehaviorElement != null && !lServiceBehaviorElement.ContainsKey(BratatraServiceErrorHandlerBehaviorExtension.Name))
+                // Adding the behavior only when its type is absent keeps repeated passes from
+                // inserting duplicates (Mono implements ContainsKey by type, not by name).
+                if (lServiceBehaviorElement != null && !lServiceBehaviorElement.ContainsKey(BratatraServiceHostUtility.BratatraErrorHandlerBehaviorExtensionType))
                 {
                     lServiceBehaviorElement.Add(new Service.ErrorHandler.BratatraServiceErrorHandlerBehaviorExtension());
                 }

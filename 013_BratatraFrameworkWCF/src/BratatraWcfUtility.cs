@@ -19,6 +19,11 @@ namespace Bratatra.Framework.WCF
     internal static class BratatraWcfUtility
     {
         /// <summary>
+        /// The contract namespace that proxies and service hosts both set.
+        /// </summary>
+        internal const string ContractNamespace = "http://bratatra.com";
+
+        /// <summary>
         /// The config file sits next to the assembly that defines the proxy type, for example
         /// "Client.dll" gives "Client.dll.config".
         /// </summary>

@@ -101,7 +101,7 @@ namespace Bratatra.Framework.WCF.Proxy
         {
             if (pServiceEndpointContract != null)
             {
-                pServiceEndpointContract.Namespace = "http://bratatra.com";
+                pServiceEndpointContract.Namespace = BratatraWcfUtility.ContractNamespace;
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
 
@@ -42,7 +44,8 @@ namespace Bratatra.Framework.WCF.Service
 
 		private string ServiceConfigurationName
 		{
-			get => Description != null ? Description.ConfigurationName : null;
+			// WCF's default is the service type's full name; Mono leaves the name empty.
+			get => Description == null ? null : string.IsNullOrEmpty(Description.ConfigurationName) ? ServiceType?.FullName : Description.ConfigurationName;
 		}
 
 		private Type ServiceType
@@ -205,6 +208,11 @@ namespace Bratatra.Framework.WCF.Service
 			{
 				Description.Namespace = ServiceNamespace;
 			}
+			// The same contract namespace as the proxies' channel factory sets.
+			foreach (var lContractDescription in ImplementedContracts.Values)
+			{
+				lContractDescription.Namespace = BratatraWcfUtility.ContractNamespace;
+			}
 		}
 
 		private void LoadConfigurationFile()
@@ -222,7 +230,35 @@ namespace Bratatra.Framework.WCF.Service
 				var exceptionMessage = "No service exists with this description configuration name: " + ServiceConfigurationName;
 				throw new Exception(exceptionMessage);
 			}
-			LoadConfigurationSection(_serviceElement);
+			_appConfigParser.Parse();
+			LoadServiceElement(_serviceElement);
+		}
+
+		/// <summary>
+		/// Adds the element's endpoints and its behavior configuration from the file's own sections;
+		/// Mono's LoadConfigurationSection looks them up in the application configuration instead.
+		/// </summary>
+		private void LoadServiceElement(ServiceElement pServiceElement)
+		{
+			var lServiceModelSectionGroup = _appConfigParser.ServiceModelSectionGroup;
+			foreach (ServiceEndpointElement lEndpointElement in pServiceElement.Endpoints)
+			{
+				var lBindingCollectionElement = lServiceModelSectionGroup.Bindings[lEndpointElement.Binding];
+				var lBinding = (Binding)Activator.CreateInstance(lBindingCollectionElement.BindingType);
+				lBindingCollectionElement.ConfiguredBindings.FirstOrDefault(lElement => lElement.Name == lEndpointElement.BindingConfiguration)?.ApplyConfiguration(lBinding);
+				AddServiceEndpoint(lEndpointElement.Contract, lBinding, lEndpointElement.Address);
+			}
+
+			var lServiceBehaviorElement = lServiceModelSectionGroup.Behaviors.ServiceBehaviors.Cast<ServiceBehaviorElement>().FirstOrDefault(lElement => lElement.Name == pServiceElement.BehaviorConfiguration);
+			if (lServiceBehaviorElement == null)
+			{
+				return;
+			}
+			// CreateBehavior is not public on the extension element, so it is called by reflection.
+			foreach (BehaviorExtensionElement lBehaviorExtensionElement in lServiceBehaviorElement)
+			{
+				Description.Behaviors.Add((IServiceBehavior)lBehaviorExtensionElement.GetType().InvokeMember("CreateBehavior", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.InvokeMethod, null, lBehaviorExtensionElement, null));
+			}
 		}
 
 		private void HandleUnknownMessageReceived(object pSender, UnknownMessageReceivedEventArgs pEventArgs)

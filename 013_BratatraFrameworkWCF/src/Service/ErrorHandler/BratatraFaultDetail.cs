@@ -44,7 +44,8 @@ namespace Bratatra.Framework.WCF.Service.ErrorHandler
         public BratatraFaultDetail(Exception pException)
         {
             InitializeAssemblies();
-            Exception = pException;
+            // The member is declared as Exception, and the serializer knows no derived type.
+            Exception = pException == null || pException.GetType() == typeof(Exception) ? pException : new Exception(pException.GetType().FullName + ": " + pException.Message);
         }
 
         public BratatraFaultDetail(Message pMessage)
