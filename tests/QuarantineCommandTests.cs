@@ -219,6 +219,25 @@ namespace Bratatra.Framework.Tests
         }
 
         [Fact]
+        public void SelectingAQuarantinedMailFetchesItsBody()
+        {
+            int lMail = _addIn.Quarantine("Read my body", "writer@body.example", "PlainSpam");
+            _addIn.Licensed(null, "select " + lMail, () => _addIn.Run("body " + lMail).Contains("<p>Read my body body</p>"));
+            Assert.Contains("attachment: Attachments.htm", _addIn.Run("body " + lMail));
+        }
+
+        [Fact]
+        public void TheInventoryReachesTheServer()
+        {
+            _addIn.Licensed(null, "folders", () =>
+            {
+                NotifyTests.RunOnDispatcher(() => ClientManager.This.UpdateInventory());
+                Thread.Sleep(3000);
+                return _addIn.ServerOutput.Contains("updateInventory user1@example.com: version 3.0.314.24025, Outlook 16.0.0.0");
+            });
+        }
+
+        [Fact]
         public void EmptyingTheQuarantineDeletesItsMailsHereAndOnTheServer()
         {
             _addIn.Quarantine("Empty me", "someone@empty.example", "PlainSpam");

@@ -7,7 +7,8 @@ using Bratatra.Framework.WCF.Service;
 using Bratatra.Framework.WCF.Service.ErrorHandler;
 using Xunit;
 
-// The host reads "<service namespace>.dll.config"; the proxies read the test assembly's own .config.
+// The host reads "<service namespace>.dll.config" beside Bratatra.Framework.WCF.dll; the proxies read
+// the test assembly's own .config.
 namespace Bratatra.Framework.Tests.Echo
 {
     [ServiceContract]
@@ -57,6 +58,7 @@ namespace Bratatra.Framework.Tests.Echo
 
         public WcfTests()
         {
+            System.IO.File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, typeof(EchoService).Namespace + ".dll.config"), typeof(EchoProxy).Assembly.Location + ".config", true);
             _host.Open();
         }
 
