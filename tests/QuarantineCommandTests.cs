@@ -191,6 +191,8 @@ namespace Bratatra.Framework.Tests
             _addIn.License();
             _addIn.Run("select " + lMail);
             Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: True", _addIn.Run("menu item"));
+            // Selecting it fetches its body, as the user sees it before releasing it.
+            _addIn.Licensed(null, "select " + lMail, () => _addIn.Run("body " + lMail).Contains("<p>Release me body</p>"));
 
             _addIn.Licensed(lMail.ToString(), "menuclick item ReleaseCommand", () => _addIn.ServerOutput.Contains("ReleaseOnly: Success"));
             AddInFixture.WaitFor(() => !_addIn.Items().Contains("Release me"));
