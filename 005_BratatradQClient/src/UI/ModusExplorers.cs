@@ -21,10 +21,76 @@ namespace Bratatra.dQ.Client.UI
 	public delegate void BindingDelegate(object pSender, object pArgument);
 
     /// <summary>
+    /// The commands of an Outlook window, keyed by their type name, and the ribbon's answers for them.
+    /// </summary>
+    internal abstract class DqWindow
+    {
+        protected readonly Dictionary<string, DqCommandBase> _commands = new Dictionary<string, DqCommandBase>();
+        protected readonly Dictionary<string, MsoCommand> _msoCommands = new Dictionary<string, MsoCommand>();
+
+        protected void CreateCommand(DqCommandBase pCommand)
+        {
+            _commands.Add(pCommand.GetType().Name, pCommand);
+        }
+
+        #region Ribbon
+
+        public bool RibbonIsVisible(IRibbonControl pRibbonControl)
+        {
+            return !_commands.ContainsKey(pRibbonControl.Id) || _commands[pRibbonControl.Id].Visible;
+        }
+
+        public bool RibbonIsEnabled(IRibbonControl pRibbonControl)
+        {
+            return !_commands.ContainsKey(pRibbonControl.Id) || _commands[pRibbonControl.Id].CanExecute(this);
+        }
+
+        public string RibbonGetLabel(IRibbonControl pRibbonControl)
+        {
+            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].Label : String.Empty;
+        }
+
+        public string RibbonScreenTip(IRibbonControl pRibbonControl)
+        {
+            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].Tooltip : String.Empty;
+        }
+
+        public IPictureDisp RibbonGetImage(IRibbonControl pRibbonControl)
+        {
+            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].LargeImage : null;
+        }
+
+        public void RibbonExecute(IRibbonControl pRibbonControl)
+        {
+            if (_commands.ContainsKey(pRibbonControl.Id))
+            {
+                _commands[pRibbonControl.Id].Execute(this);
+            }
+        }
+
+        public bool RibbonIsMsoVisible(IRibbonControl pRibbonControl)
+        {
+            return !_msoCommands.ContainsKey(pRibbonControl.Id) || _msoCommands[pRibbonControl.Id].Visible;
+        }
+
+        public bool RibbonIsMsoEnabled(IRibbonControl pRibbonControl)
+        {
+            return !_msoCommands.ContainsKey(pRibbonControl.Id) || _msoCommands[pRibbonControl.Id].CanExecute(this);
+        }
+
+        public void RibbonOnMsoAction(IRibbonControl pRibbonControl, ref bool pCancelDefault)
+        {
+            pCancelDefault = !RibbonIsMsoEnabled(pRibbonControl) || !RibbonIsMsoVisible(pRibbonControl);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
     /// The add-in's side of an Outlook main window: it follows the window's folder and selection,
     /// owns the window's commands and answers the ribbon for them.
     /// </summary>
-    internal class DqExplorer : IDisposable
+    internal class DqExplorer : DqWindow, IDisposable
     {
         public delegate void SelectionChangedDelegate(DqExplorer pDqExplorer, MailSelection pMailSelection);
         public delegate void FolderChangedDelegate(DqExplorer pDqExplorer, FolderSelection pFolderSelection);
@@ -35,8 +101,6 @@ namespace Bratatra.dQ.Client.UI
         /// </summary>
         private static readonly string[] MsoCommandIds = { "Reply", "ReplyAll", "Forward", "MoveToFolderGallery" };
 
-        private readonly Dictionary<string, DqCommandBase> _commands = new Dictionary<string, DqCommandBase>();
-        private readonly Dictionary<string, MsoCommand> _msoCommands = new Dictionary<string, MsoCommand>();
         private readonly List<DqCommandBinding> _bindings = new List<DqCommandBinding>();
         private readonly List<MsoCommandBinding> _msoBindings = new List<MsoCommandBinding>();
         private readonly MailSelection _mailSelection = new MailSelection();
@@ -95,11 +159,6 @@ namespace Bratatra.dQ.Client.UI
             CreateCommand(new ConfigurationCommand());
         }
 
-        private void CreateCommand(DqCommandBase pCommand)
-        {
-            _commands.Add(pCommand.GetType().Name, pCommand);
-        }
-
         #region Outlook events
 
         private void ManageEventHandlers(bool pIsAttached)
@@ -156,58 +215,6 @@ namespace Bratatra.dQ.Client.UI
 
         #endregion
 
-        #region Ribbon
-
-        public bool RibbonIsVisible(IRibbonControl pRibbonControl)
-        {
-            return !_commands.ContainsKey(pRibbonControl.Id) || _commands[pRibbonControl.Id].Visible;
-        }
-
-        public bool RibbonIsEnabled(IRibbonControl pRibbonControl)
-        {
-            return !_commands.ContainsKey(pRibbonControl.Id) || _commands[pRibbonControl.Id].CanExecute(this);
-        }
-
-        public string RibbonGetLabel(IRibbonControl pRibbonControl)
-        {
-            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].Label : String.Empty;
-        }
-
-        public string RibbonScreenTip(IRibbonControl pRibbonControl)
-        {
-            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].Tooltip : String.Empty;
-        }
-
-        public IPictureDisp RibbonGetImage(IRibbonControl pRibbonControl)
-        {
-            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].LargeImage : null;
-        }
-
-        public void RibbonExecute(IRibbonControl pRibbonControl)
-        {
-            if (_commands.ContainsKey(pRibbonControl.Id))
-            {
-                _commands[pRibbonControl.Id].Execute(this);
-            }
-        }
-
-        public bool RibbonIsMsoVisible(IRibbonControl pRibbonControl)
-        {
-            return !_msoCommands.ContainsKey(pRibbonControl.Id) || _msoCommands[pRibbonControl.Id].Visible;
-        }
-
-        public bool RibbonIsMsoEnabled(IRibbonControl pRibbonControl)
-        {
-            return !_msoCommands.ContainsKey(pRibbonControl.Id) || _msoCommands[pRibbonControl.Id].CanExecute(this);
-        }
-
-        public void RibbonOnMsoAction(IRibbonControl pRibbonControl, ref bool pCancelDefault)
-        {
-            pCancelDefault = !RibbonIsMsoEnabled(pRibbonControl) || !RibbonIsMsoVisible(pRibbonControl);
-        }
-
-        #endregion
-
         public void Dispose()
         {
             ManageEventHandlers(false);
@@ -222,7 +229,7 @@ namespace Bratatra.dQ.Client.UI
     /// The add-in's side of an Outlook window showing a mail: it owns the mail's commands and
     /// answers the ribbon for them.
     /// </summary>
-    internal class DqInspector : IDisposable
+    internal class DqInspector : DqWindow, IDisposable
     {
         public delegate void CloseDelegate(DqInspector pDqInspector);
 
@@ -231,8 +238,6 @@ namespace Bratatra.dQ.Client.UI
         /// </summary>
         private static readonly string[] MsoCommandIds = { "Reply", "ReplyAll", "Forward" };
 
-        private readonly Dictionary<string, DqCommandBase> _commands = new Dictionary<string, DqCommandBase>();
-        private readonly Dictionary<string, MsoCommand> _msoCommands = new Dictionary<string, MsoCommand>();
         private readonly List<DqCommandBinding> _bindings = new List<DqCommandBinding>();
         private readonly MailSelection _mailSelection = new MailSelection(true);
 
@@ -281,68 +286,11 @@ namespace Bratatra.dQ.Client.UI
             ((InspectorEvents_10_Event)OlInspector).Close += HandleClose;
         }
 
-        private void CreateCommand(DqCommandBase pCommand)
-        {
-            _commands.Add(pCommand.GetType().Name, pCommand);
-        }
-
         private void HandleClose()
         {
             Close?.Invoke(this);
             Dispose();
         }
-
-        #region Ribbon
-
-        public bool RibbonIsVisible(IRibbonControl pRibbonControl)
-        {
-            return !_commands.ContainsKey(pRibbonControl.Id) || _commands[pRibbonControl.Id].Visible;
-        }
-
-        public bool RibbonIsEnabled(IRibbonControl pRibbonControl)
-        {
-            return !_commands.ContainsKey(pRibbonControl.Id) || _commands[pRibbonControl.Id].CanExecute(this);
-        }
-
-        public string RibbonGetLabel(IRibbonControl pRibbonControl)
-        {
-            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].Label : String.Empty;
-        }
-
-        public string RibbonScreenTip(IRibbonControl pRibbonControl)
-        {
-            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].Tooltip : String.Empty;
-        }
-
-        public IPictureDisp RibbonGetImage(IRibbonControl pRibbonControl)
-        {
-            return _commands.ContainsKey(pRibbonControl.Id) ? _commands[pRibbonControl.Id].LargeImage : null;
-        }
-
-        public void RibbonExecute(IRibbonControl pRibbonControl)
-        {
-            if (_commands.ContainsKey(pRibbonControl.Id))
-            {
-                _commands[pRibbonControl.Id].Execute(this);
-            }
-        }
-
-        public bool RibbonIsMsoVisible(IRibbonControl pRibbonControl)
-        {
-            return !_msoCommands.ContainsKey(pRibbonControl.Id) || _msoCommands[pRibbonControl.Id].Visible;
-        }
-
-        public bool RibbonIsMsoEnabled(IRibbonControl pRibbonControl)
-        {
-            return !_msoCommands.ContainsKey(pRibbonControl.Id) || _msoCommands[pRibbonControl.Id].CanExecute(this);
-        }
-
-        public void RibbonOnMsoAction(IRibbonControl pRibbonControl, ref bool pCancelDefault)
-        {
-            pCancelDefault = !RibbonIsMsoEnabled(pRibbonControl) || !RibbonIsMsoVisible(pRibbonControl);
-        }
-
-        #endregion
 
         public void Dispose()
         {
