@@ -6,6 +6,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
+using Xunit;
 
 namespace Bratatra.Framework.Tests
 {
@@ -161,7 +162,8 @@ namespace Bratatra.Framework.Tests
         public string Quit()
         {
             string lOutput = Run("quit");
-            _host.WaitForExit(30000);
+            // A notifier's tray icon left to the finalizer ended Outlook with a fatal error (exit code 255).
+            Assert.True(_host.WaitForExit(30000) && _host.ExitCode == 0, "Outlook ended with exit code 0");
             _host = null;
             return lOutput;
         }

@@ -8,7 +8,7 @@ namespace Bratatra.Framework.Notify.BalloonNotifier
     /// <summary>
     /// Shows each notice in a tray balloon that does not block, with the error or debug image
     /// given to SetImages as its icon. The icon is created on the dispatcher's thread, where the
-    /// notices arrive.
+    /// notices arrive, and disposed there when that thread's message loop ends.
     /// </summary>
     public class BalloonNotifier : INotifyInterface
     {
@@ -29,6 +29,7 @@ namespace Bratatra.Framework.Notify.BalloonNotifier
         private object CreateNotifyIcon(object pArgument)
         {
             _notifyIcon = new NotifyIcon();
+            Application.ThreadExit += (pSender, pArgs) => _notifyIcon.Dispose();
             return null;
         }
 
