@@ -35,7 +35,12 @@ namespace Bratatra.Framework.Tests.Echo
 
     public class EchoHost : BratatraServiceHost<IEcho>
     {
-        public EchoHost(Type pServiceType) : base(pServiceType) { }
+        public EchoHost() : base(typeof(EchoService)) { }
+    }
+
+    public class UnlistedHost : BratatraServiceHost<IEcho>
+    {
+        public UnlistedHost() : base(typeof(UnlistedService)) { }
     }
 
     public class EchoProxy : BratatraProxySingleService<IEcho>
@@ -54,7 +59,7 @@ namespace Bratatra.Framework.Tests.Echo
 
     public class WcfTests : IDisposable
     {
-        private readonly EchoHost _host = new EchoHost(typeof(EchoService));
+        private readonly EchoHost _host = new EchoHost();
 
         public WcfTests()
         {
@@ -116,7 +121,7 @@ namespace Bratatra.Framework.Tests.Echo
         [Fact]
         public void AServiceTheFileDoesNotListCannotBeHosted()
         {
-            Exception lException = Assert.ThrowsAny<Exception>(() => new EchoHost(typeof(UnlistedService)));
+            Exception lException = Assert.ThrowsAny<Exception>(() => new UnlistedHost());
             Assert.Contains(typeof(UnlistedService).FullName, lException.Message);
         }
     }
