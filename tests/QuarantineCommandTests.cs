@@ -191,7 +191,8 @@ namespace Bratatra.Framework.Tests
             _addIn.License();
             _addIn.Run("select " + lMail);
             Assert.Contains("ReleaseCommand | label: Release | screentip: Release | visible: True | enabled: True", _addIn.Run("menu item"));
-            // Selecting it fetches its body, as the user sees it before releasing it.
+            // The body, fetched on selection, is waited for first: a release overlapping that fetch
+            // can wait for its timeout under Mono (issue 20, a Mono fault).
             _addIn.Licensed(null, "select " + lMail, () => _addIn.Run("body " + lMail).Contains("<p>Release me body</p>"));
 
             _addIn.Licensed(lMail.ToString(), "menuclick item ReleaseCommand", () => _addIn.ServerOutput.Contains("ReleaseOnly: Success"));
@@ -246,6 +247,5 @@ namespace Bratatra.Framework.Tests
             _addIn.Licensed(null, "menuclick folder EmptyQuarantineCommand", () => _addIn.Items().Count == 0);
             AddInFixture.WaitFor(() => Directory.GetFiles(Path.Combine(_addIn.DataFolder, HostSession.User), "*.eml").Length == 0);
         }
-
     }
 }
