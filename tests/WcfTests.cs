@@ -24,8 +24,15 @@ namespace Bratatra.Framework.Tests.Echo
 
         public string Echo(string pText)
         {
-            return pText == "fail" ? throw new InvalidOperationException("boom") : "echo " + pText;
+            return pText == "fail" ? throw new InvalidOperationException("boom") : pText == "plain" ? throw new Exception("boom", new Exception("inner")) : "echo " + pText;
         }
+    }
+
+    [ServiceContract]
+    public interface IUnconfigured : IBratatraServiceContract
+    {
+        [OperationContract]
+        string Echo(string pText);
     }
 
     public sealed class UnlistedService : IEcho
@@ -90,6 +97,11 @@ namespace Bratatra.Framework.Tests.Echo
             ChannelFactory<IEcho> lFactory = new ChannelFactory<IEcho>(new BasicHttpBinding(), "http://127.0.0.1:8733/Echo");
             FaultException<BratatraFaultDetail> lFault = Assert.Throws<FaultException<BratatraFaultDetail>>(() => lFactory.CreateChannel().Echo("fail"));
             Assert.Equal("System.InvalidOperationException: boom", lFault.Detail.Exception.Message);
+            // A plain exception is sent the same way: its stack trace and inner exception stay on the server.
+            lFault = Assert.Throws<FaultException<BratatraFaultDetail>>(() => lFactory.CreateChannel().Echo("plain"));
+            Assert.Equal("System.Exception: boom", lFault.Detail.Exception.Message);
+            Assert.Null(lFault.Detail.Exception.StackTrace);
+            Assert.Null(lFault.Detail.Exception.InnerException);
             lFactory.Abort();
 
             // The proxy gives null for a fault, and the host still counts as reached.
@@ -116,6 +128,30 @@ namespace Bratatra.Framework.Tests.Echo
                 lProxies.RemoveHost("localhost");
                 Assert.Equal(new[] { "127.0.0.1" }, lProxies.Hosts);
             }
+        }
+
+        [Fact]
+        public void TheEndpointTakesTheBindingItsConfigurationNames()
+        {
+            string lPath = typeof(EchoProxy).Assembly.Location + ".config";
+            // The file's first basicHttpBinding is OtherBinding; the echo endpoint names EchoBinding.
+            Assert.Equal(TimeSpan.FromSeconds(42), new Bratatra.Framework.WCF.Proxy.BratatraChannelFactory<IEcho>(lPath, "127.0.0.1").Endpoint.Binding.SendTimeout);
+            // An endpoint that names no binding configuration gets the default binding of its kind.
+            Assert.Equal(new BasicHttpBinding().SendTimeout, new Bratatra.Framework.WCF.Proxy.BratatraChannelFactory<IUnconfigured>(lPath, "127.0.0.1").Endpoint.Binding.SendTimeout);
+        }
+
+        [Fact]
+        public void AHostWhoseAddressIsTakenDoesNotOpen()
+        {
+            Assert.ThrowsAny<Exception>(() => new EchoHost().Open());
+        }
+
+        [Fact]
+        public void ASettingHostIsAddedOnceAndRemovedWhole()
+        {
+            string[] lHosts = BratatraProxyMultipleServicesUtility.AddSettingHost(null, new[] { "srv1" }, "SRV1");
+            Assert.Equal(new[] { "srv1" }, lHosts);
+            Assert.Empty(BratatraProxyMultipleServicesUtility.RemoveSettingHost(null, lHosts, "srv1"));
         }
 
         [Fact]

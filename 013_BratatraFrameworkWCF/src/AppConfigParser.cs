@@ -106,7 +106,7 @@ namespace Bratatra.Framework.WCF
         private void ParseBehaviorExtensions()
         {
             var lBehaviorExtensionElements = ServiceModelSectionGroup.GetBehaviorExtensionElements();
-            if (lBehaviorExtensionElements == null || lBehaviorExtensionElements.Count <= 0)
+            if (lBehaviorExtensionElements == null)
             {
                 return;
             }

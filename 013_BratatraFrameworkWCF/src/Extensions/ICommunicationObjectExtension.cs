@@ -43,6 +43,7 @@ namespace Bratatra.Framework.WCF.Extensions
             catch (Exception pException)
             {
                 PostErrorWarningLog(LogSeverityType.Error, lCommunicationObjectTypeName, "open", pException);
+                throw;
             }
         }
 

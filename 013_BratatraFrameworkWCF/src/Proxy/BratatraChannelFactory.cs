@@ -129,11 +129,11 @@ namespace Bratatra.Framework.WCF.Proxy
 
             if (pServiceEndpoint.Binding == null)
             {
-                pServiceEndpoint.Binding = CreateBinding(pSelectedEndpoint.Binding, pServiceModelSectionGroup);
+                pServiceEndpoint.Binding = CreateBinding(pSelectedEndpoint.Binding, pSelectedEndpoint.BindingConfiguration, pServiceModelSectionGroup);
             }
         }
 
-        private Binding CreateBinding(string pBindingName, ServiceModelSectionGroup pServiceModelSectionGroup)
+        private Binding CreateBinding(string pBindingName, string pBindingConfiguration, ServiceModelSectionGroup pServiceModelSectionGroup)
         {
             if (pServiceModelSectionGroup == null)
             {
@@ -155,17 +155,13 @@ namespace Bratatra.Framework.WCF.Proxy
             }
 
             var lReadOnlyCollection = lBindingCollectionElement.ConfiguredBindings;
-            if (lReadOnlyCollection == null || lReadOnlyCollection.Count <= 0)
-            {
-                return null;
-            }
 
-            // Only the first configured binding of that kind is used, whatever the endpoint's
-            // binding configuration names.
-            var lBindingConfigurationElement = lReadOnlyCollection[0];
+            // The configured binding that the endpoint's binding configuration names is used; an
+            // endpoint that names none, with no nameless binding of that kind, gets the default one.
+            var lBindingConfigurationElement = lReadOnlyCollection == null ? null : lReadOnlyCollection.FirstOrDefault(lElement => lElement != null && lElement.Name == (pBindingConfiguration ?? string.Empty));
             if (lBindingConfigurationElement == null)
             {
-                return null;
+                return string.IsNullOrEmpty(pBindingConfiguration) ? (Binding)Activator.CreateInstance(lBindingCollectionElement.BindingType) : null;
             }
 
             var lBinding = BratatraWcfUtility.GetBinding(lBindingConfigurationElement);

@@ -108,11 +108,18 @@ namespace Bratatra.Framework.WCF.Proxy
         {
             try
             {
-                // A throw for one host stops the loop; hosts after it are not added, and the error
-                // is only logged.
+                // A throw for one host is logged, and the hosts after it are still added.
                 foreach (string lHost in SettingHosts)
                 {
-                    AddServiceInstance(lHost);
+                    try
+                    {
+                        AddServiceInstance(lHost);
+                    }
+                    catch (Exception lException)
+                    {
+                        FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Error,
+                            string.Format("WCF proxy '{0}' could not be initialized for host '{1}'.", GetType().Name, lHost), lException);
+                    }
                 }
 
                 // Log a message.
@@ -212,8 +219,7 @@ namespace Bratatra.Framework.WCF.Proxy
                 throw new ArgumentException(string.Format("No proxy exists with the host: '{0}'.", pHost));
             }
 
-            // Written to the shared field and then read back at the call, so a concurrent invoke
-            // or fault callback can swap the channel in between.
+            // The call itself reads the host's own channel, which a fault callback may have rebuilt.
             ServiceInstanceToInvoke = lProxyInfo.ServiceInstance;
 
             MethodInfo lMethodInfo = null;
@@ -229,7 +235,7 @@ namespace Bratatra.Framework.WCF.Proxy
                 // Cleared first so that an exception thrown during the call leaves the host marked
                 // as disconnected.
                 lProxyInfo.WasConnectedLastTry = false;
-                lResult = lMethodInfo.InvokePublicInstance<TResult>(ServiceInstanceToInvoke, pParameters);
+                lResult = lMethodInfo.InvokePublicInstance<TResult>(lProxyInfo.ServiceInstance, pParameters);
                 lProxyInfo.WasConnectedLastTry = true;
             }
             catch (TargetInvocationException lTargetInvocationException)
@@ -244,9 +250,10 @@ namespace Bratatra.Framework.WCF.Proxy
 
                 try
                 {
-                    // A single retry, which may use a channel replaced by a fault handler in the
-                    // meantime. Exceptions other than TargetInvocationException escape the method.
-                    lResult = lMethodInfo.InvokePublicInstance<TResult>(ServiceInstanceToInvoke, pParameters);
+                    // A single retry on the host's channel, which a fault handler may have replaced in
+                    // the meantime. Exceptions other than TargetInvocationException escape the method.
+                    lResult = lMethodInfo.InvokePublicInstance<TResult>(lProxyInfo.ServiceInstance, pParameters);
+                    lProxyInfo.WasConnectedLastTry = true;
                 }
                 catch (TargetInvocationException lSecondTargetInvocationException)
                 {

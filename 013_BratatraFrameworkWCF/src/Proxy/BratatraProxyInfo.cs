@@ -22,6 +22,11 @@ namespace Bratatra.Framework.WCF.Proxy
         /// </summary>
         private Boolean __wasConnectedLastTry = true;
         private String _configurationFilePath;
+        /// <summary>
+        /// Held by the fault handlers, so that a channel and its factory faulting together are
+        /// rebuilt one after the other.
+        /// </summary>
+        private readonly Object _faultLock = new Object();
         private Action<BratatraProxyInfo<TServiceContract>> _onProxyFaulted;
 
         // ACCESSOR(S):
@@ -234,17 +239,20 @@ namespace Bratatra.Framework.WCF.Proxy
             FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Warning,
                 string.Format("WCF proxy channel factory '{0}' faulted.", Host));
 
-            // Close connection.
+            lock (_faultLock)
+            {
+                // Close connection.
 
-            Close();
-            
-            // Update both channel and service.
+                Close();
 
-            Update(Host);
+                // Update both channel and service.
 
-            // Call back the proxy.
+                Update(Host);
 
-            OnProxyFaulted();
+                // Call back the proxy.
+
+                OnProxyFaulted();
+            }
         }
 
         /// <summary>
@@ -255,17 +263,20 @@ namespace Bratatra.Framework.WCF.Proxy
             FrameworkLogManager.This.PostLog(LogCategoryType.WCF, LogSeverityType.Warning,
                 string.Format("WCF proxy service instance '{0}' faulted.", Host));
             
-            // Close connection.
+            lock (_faultLock)
+            {
+                // Close connection.
 
-            CloseServiceInstance();
+                CloseServiceInstance();
 
-            // Update the service.
+                // Update the service.
 
-            UpdateServiceInstance();
+                UpdateServiceInstance();
 
-            // Call back the proxy.
+                // Call back the proxy.
 
-            OnProxyFaulted();
+                OnProxyFaulted();
+            }
         }
 
         private void OnProxyFaulted()

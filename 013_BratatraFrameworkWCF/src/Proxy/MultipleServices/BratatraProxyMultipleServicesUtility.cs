@@ -30,9 +30,9 @@ namespace Bratatra.Framework.WCF.Proxy.MultipleServices
             // Add the host.
 
             List<string> lSettingHosts = pSettingHosts.ToList();
-            if (lSettingHosts != null)
+            if (lSettingHosts != null &&
+                !lSettingHosts.Contains(lHostLower))
             {
-                // Duplicates are not filtered here; a host already present is appended again.
                 lSettingHosts.Add(lHostLower);
             }
 
@@ -66,7 +66,6 @@ namespace Bratatra.Framework.WCF.Proxy.MultipleServices
             if (lSettingHosts != null &&
                 lSettingHosts.Contains(lHostLower))
             {
-                // List.Remove drops only the first match, so a duplicated host keeps one entry.
                 lSettingHosts.Remove(lHostLower);
             }
 

@@ -7,8 +7,8 @@ using System.ServiceModel.Channels;
 namespace Bratatra.Framework.WCF.Service.ErrorHandler
 {
     /// <summary>
-    /// Sent to the client as the fault detail; the Exception member is serialized as part of the
-    /// data contract.
+    /// Sent to the client as the fault detail; the Exception member carries only the exception's
+    /// type name and message, not its stack trace or inner exceptions.
     /// </summary>
     [DataContract()]
     public class BratatraFaultDetail
@@ -45,7 +45,7 @@ namespace Bratatra.Framework.WCF.Service.ErrorHandler
         {
             InitializeAssemblies();
             // The member is declared as Exception, and the serializer knows no derived type.
-            Exception = pException == null || pException.GetType() == typeof(Exception) ? pException : new Exception(pException.GetType().FullName + ": " + pException.Message);
+            Exception = pException == null ? null : new Exception(pException.GetType().FullName + ": " + pException.Message);
         }
 
         public BratatraFaultDetail(Message pMessage)
