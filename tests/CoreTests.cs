@@ -37,6 +37,9 @@ namespace Bratatra.Framework.Tests
         [Setting("Test.Names")]
         public static string[] Names = new string[0];
 
+        [Setting("Test.Due")]
+        public static DateTime Due;
+
         public static int SetterRuns;
 
         [Setting("Test.Watched")]
@@ -101,7 +104,8 @@ namespace Bratatra.Framework.Tests
             Start("<add key=\"Test.Count\" value=\"42\"/><add key=\"Test.Mode\" value=\"Warning\"/>"
                 + "<add key=\"Test.Days\" value=\"Monday, Friday\"/><add key=\"Test.Window.Width\" value=\"640\"/>"
                 + "<add key=\"Test.Window.Title\" value=\"main\"/><add key=\"Test.Names.Length\" value=\"2\"/>"
-                + "<add key=\"Test.Names[0]\" value=\"a\"/><add key=\"Test.Names[1]\" value=\"b\"/>");
+                + "<add key=\"Test.Names[0]\" value=\"a\"/><add key=\"Test.Names[1]\" value=\"b\"/>"
+                + "<add key=\"Test.Due\" value=\"2026-12-14\"/>");
 
             Assert.Equal(42, TestSettings.Count);
             Assert.Equal(LogSeverityType.Warning, TestSettings.Mode);
@@ -109,6 +113,7 @@ namespace Bratatra.Framework.Tests
             Assert.Equal(640, TestSettings.Window.Width);
             Assert.Equal("main", TestSettings.Window.Title);
             Assert.Equal(new[] { "a", "b" }, TestSettings.Names);
+            Assert.Equal(new DateTime(2026, 12, 14), TestSettings.Due);
             Assert.Equal(42, ConfigurationInterop.GetSettingValue("Test.Count"));
         }
 

@@ -132,9 +132,9 @@ namespace Bratatra.Framework.Core.Configuration
         /// </returns>
         private bool IsAStruct(Type pType)
         {
-            // Primitives and enums are value types too, so they are excluded to leave only user
-            // structs as expandable.
-            return pType.IsValueType && !pType.IsPrimitive && !pType.IsEnum;
+            // Primitives, enums, decimals and dates are value types too, so they are excluded to
+            // leave only user structs as expandable.
+            return pType.IsValueType && !pType.IsPrimitive && !pType.IsEnum && pType != typeof(decimal) && pType != typeof(DateTime);
         }
 
         /// <summary>

@@ -42,6 +42,9 @@ namespace Bratatra.Framework.Core.Cryptography
             // Create a MemoryStream that is going to hold data to be encrytped.
             // Create a CryptoStream through which we are going to be pumping our data.
             // return byte array from encrypted stream
+            using (passderiv)
+            using (rijndael)
+            using (encryptor)
             using (MemoryStream memStream = new MemoryStream())
             using (CryptoStream cryptStream = new CryptoStream(memStream, encryptor, CryptoStreamMode.Write))
             {
@@ -80,13 +83,19 @@ namespace Bratatra.Framework.Core.Cryptography
             // out is allocated the length of In for it is certain that out will not
             // be longer than In.
             // return only the bytes actually decrypted
+            using (passderiv)
+            using (rijndael)
+            using (decryptor)
             using (MemoryStream memStream = new MemoryStream(data))
             using (CryptoStream cryptStream = new CryptoStream(memStream, decryptor, CryptoStreamMode.Read))
             {
                 // The plaintext is never longer than the ciphertext because decryption only
                 // removes padding, so a buffer of data.Length is large enough.
                 byte[] tmp = new byte[data.Length];
-                int offset = cryptStream.Read(tmp, 0, data.Length);
+                // A read may return part of the data, so reading goes on until the stream ends.
+                int offset = 0, read;
+                while ((read = cryptStream.Read(tmp, offset, data.Length - offset)) > 0)
+                    offset += read;
                 // Only the bytes actually read are returned; the padding bytes are dropped.
                 byte[] outdata = new byte[offset];
                 Array.Copy(tmp, outdata, offset);

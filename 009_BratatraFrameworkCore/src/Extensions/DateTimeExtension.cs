@@ -8,8 +8,8 @@ namespace Bratatra.Framework.Core.Extensions
     public static class DateTimeExtension
     {
         /// <summary>
-        /// The epoch is built with DateTimeKind.Unspecified, so input of any Kind is compared
-        /// without conversion to UTC.
+        /// The epoch is built with DateTimeKind.Unspecified; local input is converted to UTC
+        /// before it is compared.
         /// </summary>
         private static readonly DateTime UnixBeginTime = new DateTime(1970, 1, 1);
 
@@ -20,6 +20,8 @@ namespace Bratatra.Framework.Core.Extensions
         /// <returns>The UNIX absolute value</returns>
         public static Int64 ToTime_t(this DateTime pDateTime)
         {
+            if (pDateTime.Kind == DateTimeKind.Local) pDateTime = pDateTime.ToUniversalTime();
+
             // Dates before the epoch are clamped to 0, never negative.
             if (pDateTime < UnixBeginTime) return 0;
 

@@ -80,13 +80,13 @@ namespace Bratatra.Framework.Core.Extensions
             for (int i = remoteSubDirectory.Count - 1; i >= 0; i--)
             {
                 List<string> files = GetFiles(parent);
-                if (files != null && files.Contains(remoteSubDirectory[i].Substring(remoteSubDirectory[i].LastIndexOf('\\') + 1)))
+                if (files != null && files.Contains(remoteSubDirectory[i]))
                 {
                     throw new ArgumentException(string.Format("The folder {0} contains {1} as a file instead of a directory", parent, remoteSubDirectory[i]));
                 }
 
                 List<string> directories = GetDirectories(parent);
-                if (directories == null || directories.Contains(remoteSubDirectory[i].Substring(remoteSubDirectory[i].LastIndexOf('\\') + 1)) == false)
+                if (directories == null || directories.Contains(remoteSubDirectory[i]) == false)
                 {
                     Directory.CreateDirectory(parent = remoteSubDirectory[i]);
                 }
@@ -190,9 +190,8 @@ namespace Bratatra.Framework.Core.Extensions
                     return;
                 }
 
-                // Source and destination with the same parent are never copied: C:\a\src to
-                // C:\a\dst does nothing.
-                if (object.Equals(Path.GetDirectoryName(pSourceDirectoryPath), Path.GetDirectoryName(pDestinationDirectoryPath)))
+                // A folder is never copied onto itself.
+                if (IsSameDirectory(pSourceDirectoryPath, pDestinationDirectoryPath))
                 {
                     return;
                 }
@@ -260,9 +259,9 @@ namespace Bratatra.Framework.Core.Extensions
                     return;
                 }
 
-                // When overwriting, the existing destination is deleted recursively first.
-                // Directory.Move fails if the destination exists.
-                if (Directory.Exists(pDestinationDirectoryPath) == true)
+                // When overwriting, the existing destination is deleted recursively first, unless it
+                // is the source itself. Directory.Move fails if the destination exists.
+                if (Directory.Exists(pDestinationDirectoryPath) == true && !IsSameDirectory(pSourceDirectoryPath, pDestinationDirectoryPath))
                 {
                     if (pOverWritten == false)
                     {
@@ -279,6 +278,14 @@ namespace Bratatra.Framework.Core.Extensions
             {
                 FrameworkLogManager.This.PostLog(LogCategoryType.Core, LogSeverityType.Error, string.Format("cannot move the source directory path: {0}, to the destination path: {1}.", pSourceDirectoryPath, pDestinationDirectoryPath), exception);
             }
+        }
+
+        /// <summary>
+        /// Tells whether both paths name the same folder; case is ignored, as by Windows.
+        /// </summary>
+        private static bool IsSameDirectory(string pFirstDirectoryPath, string pSecondDirectoryPath)
+        {
+            return string.Equals(Path.GetFullPath(pFirstDirectoryPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), Path.GetFullPath(pSecondDirectoryPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.OrdinalIgnoreCase);
         }
 
 

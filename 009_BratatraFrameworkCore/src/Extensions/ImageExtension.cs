@@ -13,6 +13,9 @@ namespace Bratatra.Framework.Core.Extensions
     /// </summary>
     public static class ImageExtension
     {
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr pObject);
+
         /// <summary>
         /// Converts System.Drawing.Image to System.Window.Controls.Image.
         /// </summary>
@@ -26,11 +29,21 @@ namespace Bratatra.Framework.Core.Extensions
             destinationImage.Height = pImage.Height;
 
             destinationImage.BeginInit();
-            // Copying into a Bitmap lets any Image subtype provide an HBITMAP.
-            System.Drawing.Bitmap bitmap = new Bitmap(pImage);
-            System.IntPtr bmPtr = bitmap.GetHbitmap();
-            // Int32Rect.Empty takes the whole bitmap, and no palette is passed.
-            destinationImage.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bmPtr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            // Copying into a Bitmap lets any Image subtype provide an HBITMAP; the copy and the
+            // HBITMAP are released once the bitmap source holds the pixels.
+            using (System.Drawing.Bitmap bitmap = new Bitmap(pImage))
+            {
+                System.IntPtr bmPtr = bitmap.GetHbitmap();
+                try
+                {
+                    // Int32Rect.Empty takes the whole bitmap, and no palette is passed.
+                    destinationImage.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bmPtr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(bmPtr);
+                }
+            }
             destinationImage.EndInit();
             return destinationImage;
         }

@@ -112,9 +112,7 @@ namespace Bratatra.Framework.Core.Extensions
                 if ((lParameterTypes == null || lParameterTypes.Length <= 0) && (pParameters == null || pParameters.Length <= 0))
                     return lMethodInfoFromName;
 
-                // When the overload has parameters but pParameters is null, this line throws
-                // NullReferenceException.
-                if (lParameterTypes.Length != pParameters.Length) continue;
+                if (lParameterTypes == null || pParameters == null || lParameterTypes.Length != pParameters.Length) continue;
 
                 for (int lIterator = 0, lMaximum = pParameters.Length; lIterator < lMaximum; lIterator++)
                 {

@@ -18,10 +18,10 @@ namespace Bratatra.Framework.Core.Extensions
             if (pInstance == null) throw new ArgumentException("Null object instance.");
 
             var expression = (LambdaExpression)pExpression;
-            // The body must be a binary expression, such as an assignment, whose right side names
-            // the member; any other body throws InvalidCastException.
-            var unaryExpression = (BinaryExpression)expression.Body;
-            Expression operand = unaryExpression.Right;
+            // The member is named by the body itself, such as a method call, or by the right side
+            // of a binary body.
+            var unaryExpression = expression.Body as BinaryExpression;
+            Expression operand = unaryExpression == null ? expression.Body : unaryExpression.Right;
 
             switch (operand.NodeType)
             {

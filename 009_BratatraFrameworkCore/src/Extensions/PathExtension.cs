@@ -173,8 +173,8 @@ namespace Bratatra.Framework.Core.Extensions
 
             if (lIndex != -1)
             {
-                // "C:\a\b" has its last backslash at index 4, so Substring(5, 1) gives "b".
-                return pFolderPath.Substring(lIndex + 1, pFolderPath.Length - 1 - lIndex);
+                // "C:\a\b" and "C:\a\b\" have their last separating backslash at index 4, so both give "b".
+                return pFolderPath.Substring(lIndex + 1).TrimEnd('\\');
             }
 
             return pFolderPath;

@@ -123,9 +123,8 @@ namespace Bratatra.Framework.Core.Extensions
         /// <returns>The formated string.</returns>
         private static string Remove(this string pString, int pIndex, string pToRemove, bool pFromStart)
         {
-            // An empty string throws too, not only a null one.
-            if (string.IsNullOrEmpty(pString)) throw new ArgumentException("Null string.");
-            if (string.IsNullOrEmpty(pToRemove)) return pString;
+            if (pString == null) throw new ArgumentException("Null string.");
+            if (pString.Length == 0 || string.IsNullOrEmpty(pToRemove)) return pString;
 
             // StartsWith and EndsWith use current-culture comparison, but Remove cuts by the
             // length of pToRemove; with culture-equal text of another length the cut may be wrong.

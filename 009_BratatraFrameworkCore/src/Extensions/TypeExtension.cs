@@ -90,9 +90,8 @@ namespace Bratatra.Framework.Core.Extensions
             if (typeof(TInfo) == typeof(EventInfo))
                 return pType.GetEvent(pMemberName) as TInfo;
 
-            // GetMember returns a MemberInfo array, which never casts to a single TInfo, so this
-            // branch always yields null.
-            return pType.GetMember(pMemberName) as TInfo;
+            // GetMember returns a MemberInfo array, whose first member is taken.
+            return pType.GetMember(pMemberName).FirstOrDefault() as TInfo;
         }
 
         /// <summary>

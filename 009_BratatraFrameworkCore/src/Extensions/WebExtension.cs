@@ -121,9 +121,9 @@ namespace Bratatra.Framework.Core.Extensions
         {
             try
             {
-                // UriBuilder adds an http scheme to a string that has none, so
-                // "example.com:8080/x" yields "example.com".
-                return new UriBuilder(pUrl).Host;	// get host as a string (without protocol "http:" or "https:")
+                // An http scheme is put before a string that has none, so "example.com:8080/x"
+                // yields "example.com" and not a scheme.
+                return new UriBuilder(pUrl.Contains("://") ? pUrl : "http://" + pUrl).Host;	// get host as a string (without protocol "http:" or "https:")
             }
             catch (Exception ex)
             {

@@ -105,14 +105,15 @@ namespace Bratatra.Framework.Core.Factory
 
                 foreach (Type lTypeToCheck in lTypeArray)
                 {
-                    if (InheritFromType(lTypeToCheck))
+                    if (!lTypeToCheck.IsAbstract && InheritFromType(lTypeToCheck))
                     {
                         lTypeArrayIndexInheritsFromT++;
                         lType = lTypeToCheck;
                     }
                 }
 
-                // Two matching types make the choice ambiguous, so it throws; that throw is caught
+                // Abstract classes and interfaces cannot be created, so they are not counted. Two
+                // matching types make the choice ambiguous, so it throws; that throw is caught
                 // below and also ends as null.
                 if (lTypeArrayIndexInheritsFromT > 1)
                     throw new Exception(string.Format("Interface: {0} is inherited by more than once class in assembly {1}", typeof(T).Name, pAssembly));

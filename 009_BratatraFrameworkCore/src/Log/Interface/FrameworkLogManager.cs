@@ -43,9 +43,10 @@ namespace Bratatra.Framework.Core.Log.Interface
         {
             // The source's assembly is recorded, not the source object; a null source gives a null
             // assembly.
-            if (_logAdapter != null)
+            var lLogAdapter = _logAdapter;
+            if (lLogAdapter != null)
             {
-                _logAdapter.PostLog(new LogContent( 
+                lLogAdapter.PostLog(new LogContent( 
                                     pSource == null ? null : pSource.GetType().Assembly,
                                     pBratatraApplication, pCategory, pLogSeverity,
                                     pMessageFormat, pException));
@@ -112,9 +113,10 @@ namespace Bratatra.Framework.Core.Log.Interface
         {
             // GetCallingAssembly reports the assembly that called this method, so it must stay a
             // direct call from the posting code.
-            if (_logAdapter != null)
+            var lLogAdapter = _logAdapter;
+            if (lLogAdapter != null)
             {
-                _logAdapter.PostLog
+                lLogAdapter.PostLog
                     (new LogContent(Assembly.GetCallingAssembly(), ApplicationType.Framework, pCategory.ToString(),
                                     pSeverity, pMessage));
             }
@@ -146,9 +148,10 @@ namespace Bratatra.Framework.Core.Log.Interface
         /// <param name="pException">The exception.</param>
         internal void PostLog(LogCategoryType pCategory, LogSeverityType pSeverity, string pMessage, Exception pException)
         {
-            if (_logAdapter != null)
+            var lLogAdapter = _logAdapter;
+            if (lLogAdapter != null)
             {
-                _logAdapter.PostLog
+                lLogAdapter.PostLog
                     (new LogContent(Assembly.GetCallingAssembly(), ApplicationType.Framework, pCategory.ToString(),
                                     pSeverity, pMessage, pException));
             }

@@ -178,10 +178,10 @@ namespace Bratatra.Framework.Core.Log.Interface
 
         public override int GetHashCode()
         {
-            // Category, AssemblyName and AssemblyVersion may be null, which throws here; the
-            // timestamp and process details are left out, so repeated messages compare equal.
-            return BratatraApplication.GetHashCode() ^ Severity.GetHashCode() ^ Category.GetHashCode() ^ AssemblyName.GetHashCode() ^ 
-                AssemblyVersion.GetHashCode() ^ Message.GetHashCode() ^ ExceptionMessage.GetHashCode();
+            // Category, AssemblyName and AssemblyVersion may be null; the timestamp and process
+            // details are left out, so repeated messages compare equal.
+            return BratatraApplication.GetHashCode() ^ Severity.GetHashCode() ^ (Category ?? String.Empty).GetHashCode() ^ (AssemblyName ?? String.Empty).GetHashCode() ^ 
+                (AssemblyVersion ?? String.Empty).GetHashCode() ^ Message.GetHashCode() ^ ExceptionMessage.GetHashCode();
         }
 
         public override bool Equals(object pObject)
