@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Bratatra.dQ.Client;
+using Bratatra.dQ.Client.Authentication.Credential;
 using Bratatra.dQ.Client.Branding;
 using Bratatra.dQ.DataContracts;
 using Bratatra.Framework.Core.Configuration;
@@ -32,7 +33,7 @@ namespace Bratatra.Framework.Tests
 
         [Theory]
         [InlineData("server.example:8732", true, "server.example:8732")]
-        [InlineData("server.example", true, "server.example:0")]
+        [InlineData("server.example", true, "server.example")]
         [InlineData("server.example:port", false, null)]
         [InlineData(" ", false, null)]
         public void IsIPValidReadsTheHostAndPort(string pAddress, bool pValid, string pExpected)
@@ -102,6 +103,42 @@ namespace Bratatra.Framework.Tests
         public void GetVersionMapsTheOutlookVersion(string pVersion, VersionType pExpected)
         {
             Assert.Equal(pExpected, ApplicationShared.GetVersion(pVersion));
+        }
+
+        [Fact]
+        public void ABodyTokenNeedsItsAuthenticator()
+        {
+            string lFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Microsoft.Office.Interop.Outlook.MailItem lMail = new Microsoft.Office.Interop.Outlook.Application(HostSession.User, lFolder, lFolder).CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+            lMail.HTMLBody = "<p>X-dQ-Token: abc</p><p>X-dQ-Authenticator: def</p>";
+            Assert.Equal(Tuple.Create("abc", "def"), Bratatra.dQ.Client.Extensions.MailItemExtension.GetBodyToken(lMail));
+            lMail.HTMLBody = "<p>X-dQ-Token: abc</p><p>no authenticator</p>";
+            Assert.Null(Bratatra.dQ.Client.Extensions.MailItemExtension.GetBodyToken(lMail));
+        }
+
+        [Fact]
+        public void APasswordStoredWithoutATokenIsReadBack()
+        {
+            FieldInfo lDefault = typeof(Credentials).GetField("_default", BindingFlags.NonPublic | BindingFlags.Static);
+            new Credentials(HostSession.User, "secret").TrySave();
+            lDefault.SetValue(null, null);
+            Assert.Equal("secret", Credentials.Default.Password);
+            lDefault.SetValue(null, null);
+        }
+
+        [Fact]
+        public void ReleaseOrReportReleasesOnlyUntilTheServerAllowsReporting()
+        {
+            bool? lFlag = PciComplianceManager.This.IsReleaseAndReportEnabled;
+            PciComplianceManager.This.IsReleaseAndReportEnabled = null;
+            NotifyTests.RunOnDispatcher(() =>
+            {
+                // The command's label follows the flag each time the compliance is computed.
+                var lCommand = new Bratatra.dQ.Client.Commands.ReleaseReportOrReleaseCommand();
+                lCommand.GetType().GetMethod("ComputeEnabled", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(PciComplianceManager) }, null).Invoke(lCommand, new object[] { PciComplianceManager.This });
+                Assert.Equal(Bratatra.dQ.Client.Properties.Resources.CaptionReleaseOnly, lCommand.Label);
+            });
+            PciComplianceManager.This.IsReleaseAndReportEnabled = lFlag;
         }
 
         [Fact]

@@ -428,7 +428,8 @@ namespace Bratatra.dQ.Client
         }
       }
 
-      pIPAddress = String.Format("{0}{1}{2}", pIPAddress.Trim(), PortSeparator, lPort);
+      // An address without a port keeps none, so the scheme's own port is used.
+      pIPAddress = pFullAddress.Contains(PortSeparator) ? String.Format("{0}{1}{2}", pIPAddress.Trim(), PortSeparator, lPort) : pIPAddress.Trim();
       return true;
     }
 
@@ -1065,10 +1066,9 @@ namespace Bratatra.dQ.Client
         if (__mapiProxy == null)
         {
           __mapiProxy = new MapiProxy();
+          // The handler is added once, with the proxy.
+          __mapiProxy.BratatraStoreCreated += OnBratatraStoreCreated;
         }
-        // The handler is added again on every access to this property, so the store-created
-        // handler runs once per earlier access.
-        __mapiProxy.BratatraStoreCreated += OnBratatraStoreCreated;
         return __mapiProxy;
       }
     }
@@ -1605,9 +1605,12 @@ namespace Bratatra.dQ.Client
       if (_rootFolder != null)
       {
         CreateDqFolder(_rootFolder);
-        // QtFolder is set only when a subfolder is named after the product. If no such folder
-        // exists, these calls depend on it still being non-null.
-        QtFolder.TrackUnReadItems();
+        // QtFolder is set only when a subfolder is named after the product; without one, the
+        // start goes on with no unread count.
+        if (QtFolder != null)
+        {
+          QtFolder.TrackUnReadItems();
+        }
         AssignHomePage(_rootFolder);
         SetFolderIcons();
       }
@@ -1764,14 +1767,15 @@ namespace Bratatra.dQ.Client
        
 
         LogManager.This.PostDebug(LogCategoryType.AddIn, "ClientManager.Dispose");
-        // This clears the cached MapiProxy field before DetachStore. MapiProxy therefore builds a
-        // new instance there, so detach and dispose run on a fresh proxy.
+        // This clears the cached MapiProxy field, so the proxy that attached the store is kept
+        // here for DetachStore and its own Dispose.
+        var lMapiProxy = MapiProxy;
         Dispose();
         LogManager.This.PostDebug(LogCategoryType.AddIn, "ClientManager.Dispose done");
 
 
         LogManager.This.PostDebug(LogCategoryType.AddIn, "DetachStore");
-        MapiProxy.DetachStore();
+        lMapiProxy.DetachStore();
         LogManager.This.PostDebug(LogCategoryType.AddIn, "DetachStore done");
 
 
@@ -1796,7 +1800,7 @@ namespace Bratatra.dQ.Client
 
 
         LogManager.This.PostDebug(LogCategoryType.AddIn, "MapiManager.Dispose");
-        MapiProxy.Dispose();
+        lMapiProxy.Dispose();
         LogManager.This.PostDebug(LogCategoryType.AddIn, "MapiManager.Dispose done");
 
 

@@ -166,8 +166,7 @@ namespace Bratatra.dQ.Client
             post.MessageClass = "IPM.Note";
 
             // When the folder is empty, a placeholder item is saved, held for half a second and
-            // deleted before the real message is added. The real message is moved from the same
-            // PostItem afterwards.
+            // deleted before the real message is added from a new PostItem.
             if (_qtFolder.Items.Count == 0)
             {
                 MailItem firstItem = post.Move(_qtFolder);
@@ -180,6 +179,10 @@ namespace Bratatra.dQ.Client
                 firstItem.Save();
                 System.Threading.Thread.Sleep(500);
                 firstItem.Delete();
+
+                // The post was moved as the placeholder, so the real message takes a new one.
+                post = ClientManager.This.Application.CreateItem(OlItemType.olPostItem);
+                post.MessageClass = "IPM.Note";
             }
 
             MailItem item = post.Move(_qtFolder);

@@ -126,9 +126,8 @@ namespace Bratatra.dQ.Client.Authentication
             ClientManager.This.PeriodicCheck();
           }
 
-          // A clone is stored so that callers cannot change the state after assigning it. The
-          // getter also returns clones, so edits to CurrentState fields, as in UpdateFromEmail,
-          // change only a copy.
+          // A clone is stored so that callers cannot swap the state after assigning it. The clone
+          // is shallow, so it shares the Credentials object that UpdateFromEmail edits.
           _currentState = value.Clone();
 
           _currentState.Credentials.TrySave();
@@ -363,8 +362,8 @@ namespace Bratatra.dQ.Client.Authentication
       LogManager.This.PostDebug(LogCategoryType.Network, "Update Credentials from email");
       DetachEmailEventHandlers();
 
-      // CurrentState returns a fresh clone on every read, so each of these lines changes a
-      // different copy. The copy passed to ValidateCredentials below is yet another clone.
+      // CurrentState returns a shallow clone on every read; each one shares the same Credentials,
+      // so these lines fill in the credentials that ValidateCredentials below checks.
       CurrentState.Credentials.Source = CredentialsSource.Email;
       CurrentState.Credentials.Token = new TokenCredentials();
       CurrentState.Credentials.Token.Token = pToken;
@@ -438,7 +437,15 @@ namespace Bratatra.dQ.Client.Authentication
         if (CurrentState.Authenticated)
           break;
 
-        ForceSendAndReceive();
+        // This loop runs without a synchronisation context, where an exception would end the process.
+        try
+        {
+          ForceSendAndReceive();
+        }
+        catch (Exception lException)
+        {
+          LogManager.This.PostError(LogCategoryType.Network, "ForceSendAndReceive failed", lException);
+        }
       }
     }
 

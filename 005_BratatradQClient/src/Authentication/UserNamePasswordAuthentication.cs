@@ -48,16 +48,18 @@ namespace Bratatra.dQ.Client.Authentication
 
     private static Credentials PromptUserForCredentials(string pUserName, bool pIsFirstTime)
     {
-      AuthenticateForm authenticateForm = new AuthenticateForm(pUserName, pIsFirstTime);
-      authenticateForm.ShowDialog();
-
-      if (authenticateForm.Credentials != null)
+      using (AuthenticateForm authenticateForm = new AuthenticateForm(pUserName, pIsFirstTime))
       {
-        authenticateForm.Credentials.Source = CredentialsSource.Prompt;
-      }
+        authenticateForm.ShowDialog();
 
-      var returnValue = authenticateForm.Credentials;
-      return returnValue == null || returnValue.Password == null ? null : returnValue;
+        if (authenticateForm.Credentials != null)
+        {
+          authenticateForm.Credentials.Source = CredentialsSource.Prompt;
+        }
+
+        var returnValue = authenticateForm.Credentials;
+        return returnValue == null || returnValue.Password == null ? null : returnValue;
+      }
     }
 
     private static Credentials AuthenticateAndGetToken(Credentials pCredentials)

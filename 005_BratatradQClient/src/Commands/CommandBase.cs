@@ -191,26 +191,6 @@ namespace Bratatra.dQ.Client.Commands
             // set enabled
             if (!UpdateVisibleContextMenu(pObject))
             {
-                // Commands are picked out by type name: any class whose name contains "release"
-                // stays disabled for a single mail whose parent folder is not a quarantine folder.
-                if (GetType().Name.ToLower().Contains("release") && _enabled)
-                {
-                    var mailSelection = pObject as MailSelection;
-
-                    if (mailSelection != null)
-                    {
-                        // Parent comes back typed as object from interop and is assigned to
-                        // MAPIFolder through dynamic conversion; a parent of another type would
-                        // throw here.
-                        MAPIFolder mapiFolder = mailSelection.MailItem.Parent;
-
-                        if (mapiFolder != null && !mapiFolder.IsQuarantineFolder())
-                        {
-                            _enabled = false;
-                        }
-                    }
-                }
-
                 // override debug display
                 if (GetType().Name.ToLower().Contains("configuration") && _enabled && _visibleType.HasFlag(VisibleType.Debug) &&
                     !System.Reflection.Assembly.GetExecutingAssembly().IsDebug())
@@ -256,6 +236,26 @@ namespace Bratatra.dQ.Client.Commands
                 }
 
                 _enabled = ComputeEnabled(mailSelection_);
+
+                // Commands are picked out by type name: any class whose name contains "release"
+                // stays disabled for a single mail whose parent folder is not a quarantine folder.
+                if (GetType().Name.ToLower().Contains("release") && _enabled)
+                {
+                    var mailSelection = pObject as MailSelection;
+
+                    if (mailSelection != null && mailSelection.MailItem != null)
+                    {
+                        // Parent comes back typed as object from interop and is assigned to
+                        // MAPIFolder through dynamic conversion; a parent of another type would
+                        // throw here.
+                        MAPIFolder mapiFolder = mailSelection.MailItem.Parent;
+
+                        if (mapiFolder != null && !mapiFolder.IsQuarantineFolder())
+                        {
+                            _enabled = false;
+                        }
+                    }
+                }
                 return;
             }
 

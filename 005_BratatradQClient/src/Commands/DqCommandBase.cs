@@ -227,30 +227,32 @@ namespace Bratatra.dQ.Client.Commands
 
         private stdole.IPictureDisp CreateMask(Image pImage)
         {
-            Bitmap mask = new Bitmap(pImage);
-
-            // Only the top-left 16x16 pixels are visited, so the icon must be at least 16x16 or
-            // GetPixel throws.
-            for (int y = 0; y < 16; y++)
+            // The picture keeps its own copy of the pixels, so the mask is disposed after it.
+            using (Bitmap mask = new Bitmap(pImage))
             {
-                for (int x = 0; x < 16; x++)
+                // Only the top-left 16x16 pixels are visited, so the icon must be at least 16x16 or
+                // GetPixel throws.
+                for (int y = 0; y < 16; y++)
                 {
-                    Color color = mask.GetPixel(x, y);
-                    // Pure black pixels become white (transparent) in the mask and every other
-                    // pixel becomes black (opaque); so black, and only black, is treated as the
-                    // transparent colour.
-                    if (color.R == 0 && color.G == 0 && color.B == 0)
+                    for (int x = 0; x < 16; x++)
                     {
-                        mask.SetPixel(x, y, Color.White);
-                    }
-                    else
-                    {
-                        mask.SetPixel(x, y, Color.Black);
+                        Color color = mask.GetPixel(x, y);
+                        // Pure black pixels become white (transparent) in the mask and every other
+                        // pixel becomes black (opaque); so black, and only black, is treated as the
+                        // transparent colour.
+                        if (color.R == 0 && color.G == 0 && color.B == 0)
+                        {
+                            mask.SetPixel(x, y, Color.White);
+                        }
+                        else
+                        {
+                            mask.SetPixel(x, y, Color.Black);
+                        }
                     }
                 }
-            }
 
-            return ImageTranslator.Convert(mask);
+                return ImageTranslator.Convert(mask);
+            }
         }
 
         private bool IsMultipleConfirmed()

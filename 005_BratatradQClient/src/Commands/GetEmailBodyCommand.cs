@@ -167,14 +167,13 @@ namespace Bratatra.dQ.Client.Commands
                 // A fixed name in the temp folder; the file is rewritten and removed on each call.
                 tempFileName = Path.GetTempPath() + pAttachmentName;
 
-                StreamWriter writeFile = new StreamWriter(tempFileName, false);
-
-                if (!string.IsNullOrEmpty(pContent))
+                using (StreamWriter writeFile = new StreamWriter(tempFileName, false))
                 {
-                    writeFile.Write(pContent);
+                    if (!string.IsNullOrEmpty(pContent))
+                    {
+                        writeFile.Write(pContent);
+                    }
                 }
-
-                writeFile.Close();
 
                 // olByValue copies the file content into the message, which is why the temp file
                 // can be deleted afterwards.
@@ -183,6 +182,7 @@ namespace Bratatra.dQ.Client.Commands
             catch
             {
                 // no need for logging in case of problem adding the attachment to the email. Other part of the code will log that.
+                throw;
             }
             finally
             {

@@ -17,7 +17,7 @@ namespace Bratatra.dQ.Client.Commands
         /// </summary>
         protected override bool ComputeEnabled(PciComplianceManager pPciComplianceManager)
         {
-            if (pPciComplianceManager.IsReleaseAndReportEnabled == false)
+            if (pPciComplianceManager.IsReleaseAndReportEnabled != true)
                 SetAsReleaseOnly();
             else
                 SetAsReleaseAndReport();

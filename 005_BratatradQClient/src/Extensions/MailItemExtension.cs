@@ -319,10 +319,14 @@ namespace Bratatra.dQ.Client.Extensions
 	            var lStartIndex = lTokenIndex + "X-dQ-Token".Length + 2;
 	            var lToken = lBody.Substring(lStartIndex, lBody.IndexOf('<', lStartIndex) - lStartIndex);
 
-	            // The authenticator is searched from the start of the body, not after the token.
-	            // If it is absent, IndexOf gives -1 and the start becomes 17, so the result is
-	            // taken from the wrong place rather than failing.
-	            lStartIndex = lBody.IndexOf("X-dQ-Authenticator") + "X-dQ-Authenticator".Length + 2;
+	            // The authenticator is searched from the start of the body, not after the token; a
+	            // body without it has no token pair.
+	            var lAuthenticatorIndex = lBody.IndexOf("X-dQ-Authenticator");
+	            if (lAuthenticatorIndex == -1)
+	            {
+	                return null;
+	            }
+	            lStartIndex = lAuthenticatorIndex + "X-dQ-Authenticator".Length + 2;
 	            var lAuthenticator =
 	                lBody.Substring(lStartIndex, lBody.IndexOf('<', lStartIndex) - lStartIndex);
 
@@ -375,6 +379,7 @@ namespace Bratatra.dQ.Client.Extensions
             try
             {
                 var lSubject = pMailItem.Subject;
+                var lReceived = pMailItem.ReceivedTime;
                 pMailItem.Delete();
 
                 // look in the deleted items folder
@@ -391,11 +396,15 @@ namespace Bratatra.dQ.Client.Extensions
                 }
 
                 // Items are deleted from the last index down, because deleting shifts later items
-                // and the collection is 1-based. Every item in Deleted Items with the same subject
-                // is removed, not only the one just deleted.
+                // and the collection is 1-based. Only the item with the deleted one's received
+                // time is removed, not other mails with the same subject.
                 for (var i = lItems.Count; i > 0; i--)
                 {
-                    lItems[i].Delete();
+                    var lItem = lItems[i] as MailItem;
+                    if (lItem != null && lItem.ReceivedTime == lReceived)
+                    {
+                        lItem.Delete();
+                    }
                 }
             }
             catch (Exception pException)

@@ -248,7 +248,7 @@ namespace Bratatra.dQ.Client.Synchronization
             // An incremental pass is skipped only when the server reports no change and the local
             // folder holds exactly as many items as the tracked ID map. When the counts differ,
             // the pass still runs so the two agree again.
-            if (pIsIncremental && !IsSynchronizationRequired() && ClientManager.This.QtFolder.OlFolder.Items.Count == QtModusIDs.Count) { return; }
+            if (pIsIncremental && !IsSynchronizationRequired() && QtModusIDs != null && ClientManager.This.QtFolder.OlFolder.Items.Count == QtModusIDs.Count) { return; }
 
             if (this._lastModusMailTime == DateTime.MinValue)
             {
@@ -266,12 +266,14 @@ namespace Bratatra.dQ.Client.Synchronization
             IEnumerable<String> lCurrentIds = lQTIds.Keys;
 
             // This has to run before QtModusIDs is replaced below. The diff needs the previous map
-            // to find the messages the user deleted locally since the last pass.
-            RemoveDeletedMessagesOnServer(lPreviousIds, lCurrentIds);
-
-            // From here on the map reflects what is actually in the local folder.
-            // ComputeAddRemoveMessages diffs the server against it.
-            QtModusIDs = lQTIds;
+            // to find the messages the user deleted locally since the last pass; while the server
+            // has not removed them, the previous map is kept, so the next pass asks again.
+            if (RemoveDeletedMessagesOnServer(lPreviousIds, lCurrentIds) == ServerResponse.Success)
+            {
+                // From here on the map reflects what is actually in the local folder.
+                // ComputeAddRemoveMessages diffs the server against it.
+                QtModusIDs = lQTIds;
+            }
 
             ComputeAddRemoveMessages();
             SynchronizeChunk();
@@ -343,12 +345,12 @@ namespace Bratatra.dQ.Client.Synchronization
             return true;
         }
 
-        private void RemoveDeletedMessagesOnServer(IEnumerable<String> pPreviousSyncData, IEnumerable<String> pCurrentSyncData)
+        private ServerResponse RemoveDeletedMessagesOnServer(IEnumerable<String> pPreviousSyncData, IEnumerable<String> pCurrentSyncData)
         {
             var lDeletedItems = pPreviousSyncData.Except(pCurrentSyncData);
             Int32 lCount = lDeletedItems.Count();
             LogManager.This.PostDebug(LogCategoryType.Synchronization, $"RemoveDeletedMessagesOnServer: {lCount} messages to remove");
-            if (lCount > 0) { RemoveMessagesOnServer(lDeletedItems); }
+            return lCount > 0 ? RemoveMessagesOnServer(lDeletedItems) : ServerResponse.Success;
         }
 
         private ServerResponse RemoveMessagesOnServer(IEnumerable<String> pModusIdsToDelete)
@@ -611,10 +613,13 @@ namespace Bratatra.dQ.Client.Synchronization
                     if (i >= pIds.Count) { break; }
                     // Each local item is deleted and its ID taken out of the dictionary. The
                     // removed IDs are then reported to the server in one call.
+                    // The ID leaves the dictionary first, so an item that cannot be deleted does not
+                    // hold up the emptying.
                     var lId = pIds.Keys.First();
-                    this._mapiManager.DeleteMessageById(pIds[lId]);
-                    lIdsToDelete.Add(lId);
+                    var lEntryId = pIds[lId];
                     pIds.Remove(lId);
+                    this._mapiManager.DeleteMessageById(lEntryId);
+                    lIdsToDelete.Add(lId);
                 }
 
                 RemoveMessagesOnServer(lIdsToDelete);
@@ -630,13 +635,6 @@ namespace Bratatra.dQ.Client.Synchronization
         {
             this._hasToshutdown = true;
 
-            // The ID map is saved and the first sync marked finished on shutdown, so the next
-            // start resumes incrementally.
-            QtModusIDsTracking.Default = new QtModusIDsTracking();
-            QtModusIDsTracking.Default.QtModusIDs = QtModusIDs;
-            QtModusIDsTracking.Default.TrySave();
-            ConfigurationInterop.SetSettingValue(IsFirstTimeSyncFinishedSettingPath,true,true);
-            
             if (null != _thread && _thread.ThreadState != ThreadState.Unstarted)
             {
                 // The worker gets DeleteSize ms (one second) to notice the shutdown flag before it
@@ -651,6 +649,14 @@ namespace Bratatra.dQ.Client.Synchronization
             }
 
             _thread = null;
+
+            // The ID map is saved, once the worker no longer changes it, and the first sync marked
+            // finished on shutdown, so the next start resumes incrementally.
+            QtModusIDsTracking.Default = new QtModusIDsTracking();
+            QtModusIDsTracking.Default.QtModusIDs = QtModusIDs;
+            QtModusIDsTracking.Default.TrySave();
+            ConfigurationInterop.SetSettingValue(IsFirstTimeSyncFinishedSettingPath,true,true);
+
             ((IDisposable)_mapiManager).Dispose();
         }
     }

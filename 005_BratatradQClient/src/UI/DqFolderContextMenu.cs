@@ -308,9 +308,13 @@ namespace Bratatra.dQ.Client.UI
         {
             CleanupBindings();
 
-            CommandBarButton Empty = pCommandBar.Controls.Add(MsoControlType.msoControlButton, 1, String.Empty, 3, true) as CommandBarButton;
-            Empty.BeginGroup = true;
-            AddBinding(Commands[typeof(EmptyQuarantineCommand).Name], Empty);
+            // The brands without a local quarantine have no empty command.
+            if (Commands.ContainsKey(typeof(EmptyQuarantineCommand).Name))
+            {
+                CommandBarButton Empty = pCommandBar.Controls.Add(MsoControlType.msoControlButton, 1, String.Empty, 3, true) as CommandBarButton;
+                Empty.BeginGroup = true;
+                AddBinding(Commands[typeof(EmptyQuarantineCommand).Name], Empty);
+            }
 
             CommandBarButton Configure = pCommandBar.Controls.Add(MsoControlType.msoControlButton, 1, String.Empty, 4, true) as CommandBarButton;
             AddBinding(Commands[typeof(ConfigurationCommand).Name], Configure);

@@ -57,9 +57,10 @@ namespace Bratatra.dQ.Client.UI
 
         public static void MakeJunkInvisible(CommandBar pCommandBar)
         {
-            CommandBarControl control = pCommandBar.FindControl(System.Type.Missing, (int)UsefulCommandType.CreateRule, System.Type.Missing, System.Type.Missing, true);
+            // Only a top-level control has its index in this bar, and the last one has none after it.
+            CommandBarControl control = pCommandBar.FindControl(System.Type.Missing, (int)UsefulCommandType.CreateRule, System.Type.Missing, System.Type.Missing, false);
 
-            if (control != null)
+            if (control != null && control.Index < pCommandBar.Controls.Count)
             {
                 if (pCommandBar.Controls[control.Index + 1]!=null)
                 {

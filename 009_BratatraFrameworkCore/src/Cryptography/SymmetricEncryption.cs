@@ -42,9 +42,6 @@ namespace Bratatra.Framework.Core.Cryptography
             // Create a MemoryStream that is going to hold data to be encrytped.
             // Create a CryptoStream through which we are going to be pumping our data.
             // return byte array from encrypted stream
-            using (passderiv)
-            using (rijndael)
-            using (encryptor)
             using (MemoryStream memStream = new MemoryStream())
             using (CryptoStream cryptStream = new CryptoStream(memStream, encryptor, CryptoStreamMode.Write))
             {
@@ -83,9 +80,6 @@ namespace Bratatra.Framework.Core.Cryptography
             // out is allocated the length of In for it is certain that out will not
             // be longer than In.
             // return only the bytes actually decrypted
-            using (passderiv)
-            using (rijndael)
-            using (decryptor)
             using (MemoryStream memStream = new MemoryStream(data))
             using (CryptoStream cryptStream = new CryptoStream(memStream, decryptor, CryptoStreamMode.Read))
             {

@@ -151,6 +151,9 @@ namespace Bratatra.dQ.Client.Authentication.Credential {
 				  Authenticator = SettingCredential[INDEX].Authenticator,
 				  Token         = Crypt32.Decrypt(SettingCredential[INDEX].Token, CryptEntropy)
 				};
+			} else if ((SettingCredential[INDEX].Password != null) && (0 < SettingCredential[INDEX].Password.Length)) {
+				// Without a token, the stored password is the secret that Save kept.
+				lResult.Password = Crypt32.Decrypt(SettingCredential[INDEX].Password, CryptEntropy);
 			}
 
 			// Marks the result as read from settings, the same as the anonymous login.
