@@ -22,6 +22,14 @@ namespace Bratatra.Framework.Tests
         }
 
         [Fact]
+        public void AnAssemblyWithoutADescriptionIsRegisteredWithAnEmptyOne()
+        {
+            System.Reflection.MethodInfo lGetProductDescription = System.Reflection.Assembly.Load("Bratatra.Framework.Office.SharedAddinRegistration")
+                .GetType("Bratatra.Framework.Office.SharedAddinRegistration.AddinRegistration").GetMethod("GetProductDescription");
+            Assert.Equal(string.Empty, lGetProductDescription.Invoke(null, new object[] { typeof(StartTests).Assembly }));
+        }
+
+        [Fact]
         public void TheAddInsStoreKeepsItsFolders()
         {
             using (HostSession lSession = new HostSession(pServer: false))

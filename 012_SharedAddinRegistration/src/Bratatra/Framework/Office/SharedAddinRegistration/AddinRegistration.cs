@@ -55,6 +55,11 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
         public static string GetProductDescription(Assembly assembly)
         {
             var assmemblyInfo = GetAssemblyAttribute<AssemblyDescriptionAttribute>(assembly);
+            // An assembly without a description registers an empty one.
+            if (assmemblyInfo == null)
+            {
+                return string.Empty;
+            }
             var description = assmemblyInfo.ToString();
             description = assmemblyInfo.Description;
 
@@ -521,33 +526,43 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
             }
 
             var addInProductName = GetProductName(registeredAssembly);
-            Microsoft.Win32.RegistryKey udKey = OpenRegistryKeyForSid(userSid);
-            // throwOnMissingSubKey false makes removal a no-op for keys that were never created.
-            udKey.DeleteSubKeyTree(String.Format(@"Software\Classes\{0}CLSID\{{{1}}}", platformPath, addinType.GUID), false);
-            udKey.DeleteSubKeyTree(String.Format(@"SOFTWARE\Classes\{0}{1}", platformPath, GetProgId(addinType)), false);
-            udKey.DeleteSubKeyTree(String.Format(@"Software\{0}\{1}", branding, addInProductName), false);
+            using (Microsoft.Win32.RegistryKey udKey = OpenRegistryKeyForSid(userSid))
+            {
+                // throwOnMissingSubKey false makes removal a no-op for keys that were never created.
+                udKey.DeleteSubKeyTree(String.Format(@"Software\Classes\{0}CLSID\{{{1}}}", platformPath, addinType.GUID), false);
+                udKey.DeleteSubKeyTree(String.Format(@"SOFTWARE\Classes\{0}{1}", platformPath, GetProgId(addinType)), false);
+                // Without a branding, as when /u is given none, there is no branding key to remove.
+                if (!String.IsNullOrEmpty(branding))
+                {
+                    udKey.DeleteSubKeyTree(String.Format(@"Software\{0}\{1}", branding, addInProductName), false);
+                }
+            }
         }
 
         // Removes the addin user specific registry entries.
         private void RemoveAddinUserRegistration(String userSid, Type addinType)
         {
-            Microsoft.Win32.RegistryKey udKey = OpenRegistryKeyForSid(userSid);
-            // DeleteSubKey removes only a key without subkeys; the false flag only suppresses the
-            // missing-key case.
-            udKey.DeleteSubKey(String.Format(@"Software\Microsoft\Office\Outlook\Addins\{0}", GetProgId(addinType)), false);
+            using (Microsoft.Win32.RegistryKey udKey = OpenRegistryKeyForSid(userSid))
+            {
+                // DeleteSubKey removes only a key without subkeys; the false flag only suppresses the
+                // missing-key case.
+                udKey.DeleteSubKey(String.Format(@"Software\Microsoft\Office\Outlook\Addins\{0}", GetProgId(addinType)), false);
+            }
         }
 
         // Creates a registry key for a given user and sets a value in it.
         private void CreateRegistryKeyAndSetValue(String userSid, String pKey, String pName, Object pValue, RegistryValueKind pRegistryValueKind)
         {
-            // HKEY_USERS\<sid> is reopened for every value written.
-            var udKey = OpenRegistryKeyForSid(userSid);
+            // HKEY_USERS\<sid> is reopened, and closed, for every value written.
+            using (var udKey = OpenRegistryKeyForSid(userSid))
             // CreateSubKey opens an existing key or creates it together with any missing parent
             // keys.
-            var key = udKey.CreateSubKey(pKey);
-            if (pKey != null)
+            using (var key = udKey.CreateSubKey(pKey))
             {
-                key.SetValue(pName, pValue, pRegistryValueKind);
+                if (pKey != null)
+                {
+                    key.SetValue(pName, pValue, pRegistryValueKind);
+                }
             }
         }
 
