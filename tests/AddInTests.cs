@@ -56,8 +56,16 @@ namespace Bratatra.Framework.Tests
             Assert.NotNull(lForm);
 
             string lDefaultShown = null;
+            bool lOldElementReleased = false;
             lForm.Invoke(new Action(() =>
             {
+                // A new array length rebuilds the element controls; the old ones are released.
+                NumericUpDown lLength = Controls(lForm).OfType<NumericUpDown>().First(lControl => lControl.Parent.Parent is IUiValue && ((IUiValue)lControl.Parent.Parent).Variable.Path == "Test.Names");
+                lLength.Value = 1;
+                Control lElement = Controls(lLength.Parent.Parent).First(lControl => lControl is IUiValue && ((IUiValue)lControl).Variable.Path == "Test.Names[0]");
+                lLength.Value = 2;
+                lOldElementReleased = lElement.IsDisposed;
+
                 TextBox lCount = Controls(lForm).OfType<TextBox>().First(lControl => lControl is IUiValue && ((IUiValue)lControl).Variable.Path == "Test.Count");
                 lCount.Focus();
                 lDefaultShown = ((SettingsForm)lForm).DefaultValueLabel.Text;
@@ -67,6 +75,7 @@ namespace Bratatra.Framework.Tests
             NotifyTests.RunOnDispatcher(() => { });
 
             Assert.Equal("1", lDefaultShown);
+            Assert.True(lOldElementReleased);
             Assert.Equal(99, TestSettings.Count);
             Assert.Contains("key=\"Test.Count\" value=\"99\"", File.ReadAllText(Assembly.GetExecutingAssembly().Location + ".config"));
         }

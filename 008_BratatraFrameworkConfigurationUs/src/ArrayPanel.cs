@@ -2,6 +2,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Windows.Forms;
     using Core.Configuration;
     using Core.Constants;
@@ -252,6 +253,11 @@ namespace Bratatra.Framework.Configuration.UserInterface
                 // its event.
                 _insideUpdateUI = true;
 
+                // The old element controls and expand button are replaced, so they are released.
+                foreach (var lControl in _controls)
+                {
+                    lControl.Dispose();
+                }
                 _controls.Clear();
 
                 if (pArray != null)
@@ -266,10 +272,16 @@ namespace Bratatra.Framework.Configuration.UserInterface
                 _numericUpDownPanel.Length = _controls.Count;
 
                 SuspendLayout();
+                foreach (var lExpand in Controls.OfType<Expand>().ToList())
+                {
+                    lExpand.Dispose();
+                }
                 Controls.Clear();
 
+                // The rebuilt elements show only while the array is expanded, as at startup.
                 for (var i = _controls.Count - 1; i >= 0; i--)
                 {
+                    _controls[i].Visible = Variable.IsExpanded;
                     Controls.Add(_controls[i]);
                 }
 

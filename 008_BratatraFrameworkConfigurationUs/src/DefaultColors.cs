@@ -14,6 +14,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
         private static Color _backColor = Color.FromArgb(102, 102, 102);
         private Control _control;
         private Font _defaultFont;
+        private Font _boldFont;
         private Color _defaultBackColor;
         private Color _defaultForeColor;
 
@@ -44,8 +45,8 @@ namespace Bratatra.Framework.Configuration.UserInterface
             }
             else
             {
-                // Builds a new bold font every time a value is non-default.
-                _control.Font = new Font(_defaultFont, FontStyle.Bold);
+                // The bold font is built once, the first time a value is non-default.
+                _control.Font = _boldFont ?? (_boldFont = new Font(_defaultFont, FontStyle.Bold));
                 _control.BackColor = _nonDefaultBackgroundColor;
                 _control.ForeColor = _nonDefaultForegroundColor;
             }

@@ -297,7 +297,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     }
                     catch (Exception exception)
                     {
-                        FrameworkLogManager.This.PostLog(LogCategoryType.Settings, LogSeverityType.Warning, "Can not update value: " + Variable.Path + " - " + SelectedValue, exception);
+                        FrameworkLogManager.This.PostLog(LogCategoryType.Settings, LogSeverityType.Warning, "Can not update value: " + Variable.Path + " - " + Text, exception);
                     }
                 }
             }

@@ -343,8 +343,8 @@ namespace Bratatra.Framework.Configuration.UserInterface
                 }
 
                 /// <summary>
-                /// Losing focus converts the text again only to log an error if it is invalid. The
-                /// converted result is thrown away, and no value is pushed up here.
+                /// Losing focus converts the text again, as UiValue reads it, only to log an error if
+                /// it is invalid. The converted result is thrown away, and no value is pushed up here.
                 /// </summary>
                 protected override void OnLostFocus(EventArgs e)
                 {
@@ -353,7 +353,7 @@ namespace Bratatra.Framework.Configuration.UserInterface
                     _settingsForm.CommentTextBox.Text = string.Empty;
                     try
                     {
-                        Variable.ConvertValue(Text);
+                        object lUiValue = UiValue;
                     }
                     catch (Exception lException)
                     {
