@@ -118,7 +118,7 @@ namespace Bratatra.dQ.Client.Authentication
             catch (System.Exception ex)
             {
               LogManager.This.PostInfo(LogCategoryType.Authentication,
-                                       string.Format("Failed to disable volatile, check server version.",
+                                       string.Format("Failed to disable volatile, check server version: {0}",
                                                      ex.Message));
             }
 

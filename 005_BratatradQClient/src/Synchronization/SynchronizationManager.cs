@@ -197,9 +197,13 @@ namespace Bratatra.dQ.Client.Synchronization
                     HandleSynchronizerError(ex);
                 }
 
-                // The dequeued state is applied only if nothing changed the state while this pass
-                // ran. A transition written meanwhile is then kept rather than overwritten.
-                Interlocked.CompareExchange(ref this._synchronizerState, (Int32)this._StateQueue.Dequeue(), lState);
+                // The next queued state is applied, and taken off the queue, only if nothing changed
+                // the state while this pass ran. A transition written meanwhile is then kept, and
+                // the queued request waits for the next pass.
+                if (Interlocked.CompareExchange(ref this._synchronizerState, (Int32)this._StateQueue.Peek(), lState) == lState)
+                {
+                    this._StateQueue.Dequeue();
+                }
             }
         }
 
@@ -599,8 +603,14 @@ namespace Bratatra.dQ.Client.Synchronization
             {
                 LogManager.This.PostError(LogCategoryType.Synchronization, "EmptyQuarantine", ex);
             }
-            this._mapiManager.EmptyDeletedItemsFolder();
-            ClientManager.This.QtFolder.IsDeleting = false;
+            try
+            {
+                this._mapiManager.EmptyDeletedItemsFolder();
+            }
+            finally
+            {
+                ClientManager.This.QtFolder.IsDeleting = false;
+            }
         }
 
         private void EmptyQTChunk(Dictionary<String, String> pIds)
@@ -634,6 +644,12 @@ namespace Bratatra.dQ.Client.Synchronization
         public void Dispose()
         {
             this._hasToshutdown = true;
+
+            // The background timer stops with the manager.
+            if (null != _BackgroundSyncTimer)
+            {
+                _BackgroundSyncTimer.Dispose();
+            }
 
             if (null != _thread && _thread.ThreadState != ThreadState.Unstarted)
             {

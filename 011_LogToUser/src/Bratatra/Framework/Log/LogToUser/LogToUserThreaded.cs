@@ -106,7 +106,7 @@ namespace Bratatra.Framework.Log.LogToUser
         {
             String text = String.Empty;
             text += "Error from " + pContent.ProcessName + "\n\n";
-            text += String.IsNullOrEmpty(pContent.Message) ? "Unknown error" : pContent.Message + "\n\n";
+            text += (String.IsNullOrEmpty(pContent.Message) ? "Unknown error" : pContent.Message) + "\n\n";
             text += String.IsNullOrEmpty(pContent.ExceptionMessage) ? String.Empty : pContent.ExceptionMessage + "\n\n";
 
             switch (pContent.Severity)
@@ -147,7 +147,7 @@ namespace Bratatra.Framework.Log.LogToUser
             }
 
             String text = String.Empty;
-            text += String.IsNullOrEmpty(pContent.Message) ? "Unknown error" : pContent.Message + "\n\n";
+            text += (String.IsNullOrEmpty(pContent.Message) ? "Unknown error" : pContent.Message) + "\n\n";
             text += "Press OK to close the application. Please contact customer support.";
 
             MessageBox.Show(text, pContent.AssemblyName + " Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
