@@ -241,14 +241,12 @@ namespace Bratatra.dQ.Client.Commands
                 // stays disabled for a single mail whose parent folder is not a quarantine folder.
                 if (GetType().Name.ToLower().Contains("release") && _enabled)
                 {
-                    var mailSelection = pObject as MailSelection;
-
-                    if (mailSelection != null && mailSelection.MailItem != null)
+                    if (mailSelection_.MailItem != null)
                     {
                         // Parent comes back typed as object from interop and is assigned to
                         // MAPIFolder through dynamic conversion; a parent of another type would
                         // throw here.
-                        MAPIFolder mapiFolder = mailSelection.MailItem.Parent;
+                        MAPIFolder mapiFolder = mailSelection_.MailItem.Parent;
 
                         if (mapiFolder != null && !mapiFolder.IsQuarantineFolder())
                         {
@@ -256,6 +254,7 @@ namespace Bratatra.dQ.Client.Commands
                         }
                     }
                 }
+
                 return;
             }
 

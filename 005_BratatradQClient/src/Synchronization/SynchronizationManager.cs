@@ -621,10 +621,9 @@ namespace Bratatra.dQ.Client.Synchronization
                 for (Int32 i = 0; i < EmptyChunkSize; i++)
                 {
                     if (i >= pIds.Count) { break; }
-                    // Each local item is deleted and its ID taken out of the dictionary. The
-                    // removed IDs are then reported to the server in one call.
-                    // The ID leaves the dictionary first, so an item that cannot be deleted does not
-                    // hold up the emptying.
+                    // Each ID is taken out of the dictionary first, so an item that cannot be
+                    // deleted does not hold up the emptying; the local item is then deleted, and the
+                    // removed IDs are reported to the server in one call.
                     var lId = pIds.Keys.First();
                     var lEntryId = pIds[lId];
                     pIds.Remove(lId);

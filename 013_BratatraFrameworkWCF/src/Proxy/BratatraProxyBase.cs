@@ -219,9 +219,6 @@ namespace Bratatra.Framework.WCF.Proxy
                 throw new ArgumentException(string.Format("No proxy exists with the host: '{0}'.", pHost));
             }
 
-            // The call itself reads the host's own channel, which a fault callback may have rebuilt.
-            ServiceInstanceToInvoke = lProxyInfo.ServiceInstance;
-
             MethodInfo lMethodInfo = null;
             TResult lResult = null;
             try
