@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Resources;
 using Bratatra.Framework.Notify.BalloonNotifier;
 using Bratatra.Framework.Notify.MessageBoxNotifier;
 
