@@ -37,7 +37,7 @@ namespace Bratatra.Framework.Tests
             MailDrop = Path.Combine(lFolder, "maildrop");
             HostSession.CopyFolder(HostSession.SampleData, DataFolder);
             // The add-in's own settings, store and WCF configuration start afresh.
-            File.Copy(Path.Combine(lBin, "..", "..", "..", "..", "005_BratatradQClient", "Client_dQ.dll.config"), Path.Combine(lBin, "Client_dQ.dll.config"), true);
+            File.Copy(Path.Combine(lBin, "..", "..", "..", "..", "Bratatra.dQ.Client", "Client_dQ.dll.config"), Path.Combine(lBin, "Client_dQ.dll.config"), true);
             string lStorage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bratatra", "directQuarantine");
             if (Directory.Exists(lStorage))
                 foreach (string lFile in Directory.GetFiles(lStorage).Where(lFile => !lFile.EndsWith(".log")))

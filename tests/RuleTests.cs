@@ -17,7 +17,7 @@ namespace Bratatra.Framework.Tests
         {
             // The add-in's settings, as shipped and as the add-in starts the core.
             string lBin = AppDomain.CurrentDomain.BaseDirectory;
-            System.IO.File.Copy(System.IO.Path.Combine(lBin, "..", "..", "..", "..", "005_BratatradQClient", "Client_dQ.dll.config"), System.IO.Path.Combine(lBin, "Client_dQ.dll.config"), true);
+            System.IO.File.Copy(System.IO.Path.Combine(lBin, "..", "..", "..", "..", "Bratatra.dQ.Client", "Client_dQ.dll.config"), System.IO.Path.Combine(lBin, "Client_dQ.dll.config"), true);
             Bratatra.Framework.Core.Application.CoreApplication.InitializeCore(Bratatra.Framework.Core.ApplicationType.directQuarantine, typeof(ClientManager).Assembly);
             // As in Outlook, the add-in's manager is first touched on the UI thread, whose dispatcher it keeps.
             NotifyTests.RunOnDispatcher(() => Assert.NotNull(ClientManager.This));

@@ -264,11 +264,11 @@ namespace Bratatra.dQ.Client.Commands
                 return;
             }
 
-            if (pObject is StoreSelection selection2)
+            if (pObject is StoreSelection storeSelection)
             {
                 // The store result is not stored in any partial flag, so CombineEnabled never
                 // takes it into account.
-                _enabled = ComputeEnabled(selection2);
+                _enabled = ComputeEnabled(storeSelection);
                 return;
             }
         }
@@ -310,16 +310,16 @@ namespace Bratatra.dQ.Client.Commands
 
             // test if its NOT a modus mail menu
             if (_visibleType.HasFlag(VisibleType.IsModusMail) &&
-                pObject is MailSelection selection1 &&
-                !selection1.IsModusMail)
+                pObject is MailSelection mailSelection &&
+                !mailSelection.IsModusMail)
             {
                 return _visible = false;
             }
 
             // test if its a modus mail menu
             if (_visibleType.HasFlag(VisibleType.IsNotModusMail) &&
-                pObject is MailSelection selection2 &&
-                selection2.IsModusMail)
+                pObject is MailSelection modusMailSelection &&
+                modusMailSelection.IsModusMail)
             {
                 return _visible = false;
             }

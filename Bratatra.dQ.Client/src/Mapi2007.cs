@@ -113,12 +113,12 @@ namespace Bratatra.dQ.Client
 
         public Dictionary<string, string> GetMessagesId()
         {
-            var pr1 = "EntryID";
-            var pr2 = Bratatra.Redemption.MAPIConst.AddPropertyModusIdName;
+            var entryIdColumn = "EntryID";
+            var modusIdColumn = Bratatra.Redemption.MAPIConst.AddPropertyModusIdName;
             var table = ClientManager.This.QtFolder.OlFolder.GetTable();
             table.Columns.RemoveAll();
-            table.Columns.Add(pr1);
-            table.Columns.Add(pr2);
+            table.Columns.Add(entryIdColumn);
+            table.Columns.Add(modusIdColumn);
             int count = table.GetRowCount();
 
             Dictionary<string, string> dict = new Dictionary<string, string>();
