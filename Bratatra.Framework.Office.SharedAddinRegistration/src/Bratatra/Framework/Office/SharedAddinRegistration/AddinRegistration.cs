@@ -45,8 +45,8 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
         /// </summary>
         public static string GetProductName(Assembly assembly)
         {
-            var assmemblyInfo = GetAssemblyAttribute<AssemblyProductAttribute>(assembly);
-            return assmemblyInfo.Product;
+            var assemblyInfo = GetAssemblyAttribute<AssemblyProductAttribute>(assembly);
+            return assemblyInfo.Product;
         }
 
         /// <summary>
@@ -54,16 +54,13 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
         /// </summary>
         public static string GetProductDescription(Assembly assembly)
         {
-            var assmemblyInfo = GetAssemblyAttribute<AssemblyDescriptionAttribute>(assembly);
+            var assemblyInfo = GetAssemblyAttribute<AssemblyDescriptionAttribute>(assembly);
             // An assembly without a description registers an empty one.
-            if (assmemblyInfo == null)
+            if (assemblyInfo == null)
             {
                 return string.Empty;
             }
-            var description = assmemblyInfo.ToString();
-            description = assmemblyInfo.Description;
-
-            return description;
+            return assemblyInfo.Description;
         }
 
         /// <summary>
@@ -73,13 +70,13 @@ namespace Bratatra.Framework.Office.SharedAddinRegistration {
         {
             // Base classes are not searched (inherit false); a type without ProgIdAttribute gets
             // an empty string.
-            var customAttribues = type.GetCustomAttributes(typeof(ProgIdAttribute), false);
-            if (customAttribues == null || customAttribues.Length == 0)
+            var customAttributes = type.GetCustomAttributes(typeof(ProgIdAttribute), false);
+            if (customAttributes == null || customAttributes.Length == 0)
             {
                 return string.Empty;
             }
 
-            var progIdAttribute = (ProgIdAttribute)customAttribues.First();
+            var progIdAttribute = (ProgIdAttribute)customAttributes.First();
             return progIdAttribute.Value;
         }
 
