@@ -189,15 +189,14 @@ namespace Bratatra.Framework.WCF.Proxy
 
             // Find the proxy by host so that we remove it from the list.
 
-            string lHost = pHost.ToString();
             // The host is looked up three times; each lookup goes through the collection's
             // indexer.
-            if (_proxyInfos[lHost] == null)
+            if (_proxyInfos[pHost] == null)
             {
                 return;
             }
-            _proxyInfos[lHost].Close();
-            _proxyInfos.Remove(_proxyInfos[lHost]);
+            _proxyInfos[pHost].Close();
+            _proxyInfos.Remove(_proxyInfos[pHost]);
         }
 
         protected void Invoke(string pHost, string pMethodName, params object[] pParameters)

@@ -86,17 +86,17 @@ namespace Bratatra.Framework.WCF.Service
 
 		#region Constructors
 
-		public BratatraServiceHost(Type pType, params Uri[] pBaseAdresses)
+		public BratatraServiceHost(Type pType, params Uri[] pBaseAddresses)
 
-			: base(pType, pBaseAdresses)
+			: base(pType, pBaseAddresses)
 
 		{
 			Initialize();
 		}
 
-		public BratatraServiceHost(TServiceContract pSingletonInstance, params Uri[] pBaseAdresses)
+		public BratatraServiceHost(TServiceContract pSingletonInstance, params Uri[] pBaseAddresses)
 
-			: base(pSingletonInstance, pBaseAdresses)
+			: base(pSingletonInstance, pBaseAddresses)
 
 		{
 			Initialize();

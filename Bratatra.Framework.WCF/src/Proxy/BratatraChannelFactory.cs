@@ -238,9 +238,7 @@ namespace Bratatra.Framework.WCF.Proxy
                 return;
             }
 
-            // Replacing the whole string with itself amounts to assigning Host, for example "srv1"
-            // becomes "srv2".
-            lUriBuilder.Host = lHostName.Replace(lHostName, Host);
+            lUriBuilder.Host = Host;
 
             pAddress = lUriBuilder.Uri;
         }
@@ -265,7 +263,7 @@ namespace Bratatra.Framework.WCF.Proxy
 
             // This writes into the loaded configuration element, so the change stays for later
             // readers of the same element.
-            pIdentityElement.Dns.Value = lDnsValue.Replace(lDnsValue, Host);
+            pIdentityElement.Dns.Value = Host;
         }
 
         /// <summary>
@@ -308,19 +306,19 @@ namespace Bratatra.Framework.WCF.Proxy
             }
             else if (lPropertyInformationCollection["certificate"].ValueOrigin != PropertyValueOrigin.Default)
             {
-                var lSecurityUtils = new X509Certificate2Collection();
+                var lCertificates = new X509Certificate2Collection();
                 // The first certificate becomes the identity and any others are passed along as
                 // supporting certificates.
-                lSecurityUtils.Import(Convert.FromBase64String(pIdentityElement.Certificate.EncodedValue));
-                if (lSecurityUtils.Count == 0)
+                lCertificates.Import(Convert.FromBase64String(pIdentityElement.Certificate.EncodedValue));
+                if (lCertificates.Count == 0)
                 {
                     throw new InvalidOperationException("UnableToLoadCertificateIdentity");
                 }
                 else
                 {
-                    var lCertificate2UI = lSecurityUtils[0];
-                    lSecurityUtils.RemoveAt(0);
-                    lEndpointIdentity = EndpointIdentity.CreateX509CertificateIdentity(lCertificate2UI, lSecurityUtils);
+                    var lCertificate = lCertificates[0];
+                    lCertificates.RemoveAt(0);
+                    lEndpointIdentity = EndpointIdentity.CreateX509CertificateIdentity(lCertificate, lCertificates);
                 }
             }
 
