@@ -322,9 +322,9 @@ namespace Bratatra.dQ.Client.Authentication
         {
           LogManager.This.PostDebug(LogCategoryType.Authentication, $"Try to send Authentication email sent to: {CurrentState.Credentials.UserName}");
           // send information about the mail address to the server
-          var lNamePassCreds = CredentialsEncryptorManager.This.EncryptCredentials(CurrentState.Credentials);
+          var lEncryptedCredentials = CredentialsEncryptorManager.This.EncryptCredentials(CurrentState.Credentials);
 
-          ServerResponse lResponse = pClient.sendAuthenticationEmail(lNamePassCreds);
+          ServerResponse lResponse = pClient.sendAuthenticationEmail(lEncryptedCredentials);
 
           if (lResponse == ServerResponse.Success)
           {

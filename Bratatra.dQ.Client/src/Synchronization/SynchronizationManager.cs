@@ -41,7 +41,7 @@ namespace Bratatra.dQ.Client.Synchronization
         private Int32 _initSyncOffset = 0;
 
         private readonly IMapiManager _mapiManager;
-        private volatile Boolean _hasToshutdown;
+        private volatile Boolean _hasToShutdown;
         private Random _random = new Random();
         private DateTime _lastModusMailTime = DateTime.MinValue;
           
@@ -52,7 +52,7 @@ namespace Bratatra.dQ.Client.Synchronization
         private static readonly Lazy<SynchronizationManager> _this = new Lazy<SynchronizationManager>(() => new SynchronizationManager());
 
         private SafeQueue<SynchronizerState> __stateQueue;
-        private SafeQueue<SynchronizerState> _StateQueue
+        private SafeQueue<SynchronizerState> StateQueue
         {
             get
             {
@@ -64,7 +64,7 @@ namespace Bratatra.dQ.Client.Synchronization
             }
         }
 
-        private Timer _BackgroundSyncTimer;
+        private Timer _backgroundSyncTimer;
 
         private Thread _thread;
 
@@ -93,7 +93,7 @@ namespace Bratatra.dQ.Client.Synchronization
             InitializeThread();
             // Sync counts as already done once the local folder holds items, even if the setting
             // was never saved. This avoids re-adding everything chunk by chunk.
-            SettingIsFirstTimeSyncFinished = ClientManager.This.QtFolder.OlFolder.Items.Count > 0 || (Boolean)(Object)ConfigurationInterop.GetSettingValue(IsFirstTimeSyncFinishedSettingPath);
+            SettingIsFirstTimeSyncFinished = ClientManager.This.QtFolder.OlFolder.Items.Count > 0 || (Boolean)ConfigurationInterop.GetSettingValue(IsFirstTimeSyncFinishedSettingPath);
             _mapiManager = new MapiProxy();
             // The ID map restored from the last Dispose lets deletions made while the client was
             // closed be detected.
@@ -105,9 +105,9 @@ namespace Bratatra.dQ.Client.Synchronization
             // DeleteSize doubles as the seconds-to-milliseconds factor. With the default of 1200 s
             // the interval is 1,200,000 ms (20 min). Until the first sync finishes, it polls every
             // 30,000 ms.
-            _BackgroundSyncTimer = new Timer(SettingIsFirstTimeSyncFinished ? SettingSynchronizationInterval * DeleteSize : 30 * DeleteSize);
-            _BackgroundSyncTimer.Elapsed += HandleBackgroundSyncTimerElapsed;
-            _BackgroundSyncTimer.Start();
+            _backgroundSyncTimer = new Timer(SettingIsFirstTimeSyncFinished ? SettingSynchronizationInterval * DeleteSize : 30 * DeleteSize);
+            _backgroundSyncTimer.Elapsed += HandleBackgroundSyncTimerElapsed;
+            _backgroundSyncTimer.Start();
         }
 
         private void InitializeThread()
@@ -125,9 +125,9 @@ namespace Bratatra.dQ.Client.Synchronization
         public void Synchronize()
         {
             // A full sync already waiting at the head of the queue is not queued twice.
-            if (_StateQueue.Peek() != SynchronizerState.Synchronizing)
+            if (StateQueue.Peek() != SynchronizerState.Synchronizing)
             {
-                _StateQueue.Enqueue(SynchronizerState.Synchronizing);
+                StateQueue.Enqueue(SynchronizerState.Synchronizing);
             }
         }
 
@@ -138,9 +138,9 @@ namespace Bratatra.dQ.Client.Synchronization
             {
                 return;
             }
-            if (_StateQueue.Peek() != SynchronizerState.EmptyingQuarantine)
+            if (StateQueue.Peek() != SynchronizerState.EmptyingQuarantine)
             {
-                _StateQueue.Enqueue(SynchronizerState.EmptyingQuarantine);
+                StateQueue.Enqueue(SynchronizerState.EmptyingQuarantine);
             }
         }
 
@@ -153,9 +153,9 @@ namespace Bratatra.dQ.Client.Synchronization
                 Interlocked.CompareExchange(ref this._synchronizerState, (Int32)SynchronizerState.SynchronizingNewItemsOnly, (Int32)SynchronizerState.Idle);
                 // The short first-sync interval is widened to the configured one once the first
                 // sync has been recorded as finished.
-                if (SettingIsFirstTimeSyncFinished && (this._BackgroundSyncTimer.Interval != SettingSynchronizationInterval * DeleteSize))
+                if (SettingIsFirstTimeSyncFinished && (this._backgroundSyncTimer.Interval != SettingSynchronizationInterval * DeleteSize))
                 {
-                    this._BackgroundSyncTimer.Interval = SettingSynchronizationInterval * DeleteSize;
+                    this._backgroundSyncTimer.Interval = SettingSynchronizationInterval * DeleteSize;
                 }
             }
             catch (Exception ex)
@@ -166,7 +166,7 @@ namespace Bratatra.dQ.Client.Synchronization
 
         private void SynchronizerRun()
         {
-            while (!this._hasToshutdown)
+            while (!this._hasToShutdown)
             {
                 Int32 lState = this._synchronizerState;
                 try
@@ -200,9 +200,9 @@ namespace Bratatra.dQ.Client.Synchronization
                 // The next queued state is applied, and taken off the queue, only if nothing changed
                 // the state while this pass ran. A transition written meanwhile is then kept, and
                 // the queued request waits for the next pass.
-                if (Interlocked.CompareExchange(ref this._synchronizerState, (Int32)this._StateQueue.Peek(), lState) == lState)
+                if (Interlocked.CompareExchange(ref this._synchronizerState, (Int32)this.StateQueue.Peek(), lState) == lState)
                 {
-                    this._StateQueue.Dequeue();
+                    this.StateQueue.Dequeue();
                 }
             }
         }
@@ -231,7 +231,7 @@ namespace Bratatra.dQ.Client.Synchronization
                 LogManager.This.PostError(LogCategoryType.Synchronization, "Error handling connection", lParamException);
                 // Random back-off after an error. With the default 1200 s it picks 400 to 1999 s,
                 // times 1000 for milliseconds. This spreads retries across clients.
-                this._BackgroundSyncTimer.Interval = this._random.Next(SettingSynchronizationInterval / 3, SettingSynchronizationInterval * 5 / 3) * DeleteSize;
+                this._backgroundSyncTimer.Interval = this._random.Next(SettingSynchronizationInterval / 3, SettingSynchronizationInterval * 5 / 3) * DeleteSize;
 
                 // An authentication fault is not treated as a lost connection, so Connected stays
                 // true.
@@ -247,7 +247,7 @@ namespace Bratatra.dQ.Client.Synchronization
 
         private void SynchronizeExecute(Boolean pIsIncremental)
         {
-            if (this._hasToshutdown) { return; }
+            if (this._hasToShutdown) { return; }
             ClientManager.This.PeriodicCheck();
             // An incremental pass is skipped only when the server reports no change and the local
             // folder holds exactly as many items as the tracked ID map. When the counts differ,
@@ -293,13 +293,13 @@ namespace Bratatra.dQ.Client.Synchronization
             {
                 while (RemoveOneMessage())
                 {
-                    if (this._hasToshutdown) { return; }
+                    if (this._hasToShutdown) { return; }
                     Thread.Sleep(EmptyChunkSize);
                 }
 
                 while (AddOneMessage())
                 {
-                    if (this._hasToshutdown) { return; }
+                    if (this._hasToShutdown) { return; }
                     Thread.Sleep(EmptyChunkSize);
                 }
             }
@@ -642,12 +642,12 @@ namespace Bratatra.dQ.Client.Synchronization
 
         public void Dispose()
         {
-            this._hasToshutdown = true;
+            this._hasToShutdown = true;
 
             // The background timer stops with the manager.
-            if (null != _BackgroundSyncTimer)
+            if (null != _backgroundSyncTimer)
             {
-                _BackgroundSyncTimer.Dispose();
+                _backgroundSyncTimer.Dispose();
             }
 
             if (null != _thread && _thread.ThreadState != ThreadState.Unstarted)

@@ -94,11 +94,11 @@ namespace Bratatra.dQ.Client.Authentication.Credential {
 			Credentials lResult = null;
 			try {
 				lResult = Load();
-			} catch (Exception lE) {
+			} catch (Exception lException) {
 				LogManager.This.PostError(
 				  LogCategoryType.Authentication,
 				  "LoadCredentials",
-				  lE
+				  lException
 				);
 			}
 
@@ -146,7 +146,6 @@ namespace Bratatra.dQ.Client.Authentication.Credential {
 			// A missing or empty stored token leaves Token null. A decrypted token keeps the
 			// stored authenticator.
 			if ((SettingCredential[INDEX].Token != null) && (0 < SettingCredential[INDEX].Token.Length)) {
-				Crypt32.Decrypt(SettingCredential[INDEX].Token, CryptEntropy);
 				lResult.Token = new dQ.DataContracts.TokenCredentials {
 				  Authenticator = SettingCredential[INDEX].Authenticator,
 				  Token         = Crypt32.Decrypt(SettingCredential[INDEX].Token, CryptEntropy)
@@ -169,45 +168,45 @@ namespace Bratatra.dQ.Client.Authentication.Credential {
 		public void TrySave() {
 			try {
 				Save();
-			} catch (Exception lE) {
+			} catch (Exception lException) {
 				LogManager.This.PostError(
 				  LogCategoryType.Authentication,
 				  "SaveCredentials",
-				  lE
+				  lException
 				);
 			}
 		}
 
 		private void Save() {
 			try {
-				var lC       = new CredentialContainer();
-				lC.UserName  = UserName;
+				var lContainer = new CredentialContainer();
+				lContainer.UserName = UserName;
 
 				// Only one secret is stored: the token if present, otherwise the password. A blank
 				// password stores neither.
 				if (Token != default(dQ.DataContracts.TokenCredentials)) {
-					lC.Authenticator = Token.Authenticator;
+					lContainer.Authenticator = Token.Authenticator;
 					var lToken       = Crypt32.Encrypt(
 					  Token.Token,
 					  CryptEntropy
 					  ,
 					  CryptDescription
 					);
-					lC.Token = lToken;
+					lContainer.Token = lToken;
 				} else if (!string.IsNullOrWhiteSpace(Password)) {
 					var lPassword = Crypt32.Encrypt(
 					  Password,
 					  CryptEntropy,
 					  CryptDescription
 					);
-					lC.Password  = lPassword;
+					lContainer.Password = lPassword;
 				}
 
 				// Replaces the setting with a single-entry array, the one-entry shape that Load
 				// requires.
 				ConfigurationInterop.SetSettingValue(
 				  CredentialSettingPath,
-				  new [] {lC},
+				  new [] {lContainer},
 				  true
 				);
 			} catch (Exception e) {
