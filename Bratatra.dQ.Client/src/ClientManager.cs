@@ -532,11 +532,11 @@ namespace Bratatra.dQ.Client
     private IRibbonUI _ribbonUI;
 
     // ReSharper disable FunctionComplexityOverflow
-    public string GetCustomUI(string RibbonID)
+    public string GetCustomUI(string pRibbonID)
     {
       if (This.IsOutlook2010AndUp)
       {
-        if (RibbonID == "Microsoft.Outlook.Explorer")
+        if (pRibbonID == "Microsoft.Outlook.Explorer")
         {
           switch (SettingBrand)
           {
@@ -549,7 +549,7 @@ namespace Bratatra.dQ.Client
               return NotLocalizableResources.Explorer2010Ribbon;
           }
         }
-        else if (RibbonID == "Microsoft.Outlook.Mail.Read")
+        else if (pRibbonID == "Microsoft.Outlook.Mail.Read")
         {
           switch (SettingBrand)
           {
@@ -564,7 +564,7 @@ namespace Bratatra.dQ.Client
         }
 
       }
-      else if (This.Version == VersionType.Outlook2007 && RibbonID == "Microsoft.Outlook.Mail.Read")
+      else if (This.Version == VersionType.Outlook2007 && pRibbonID == "Microsoft.Outlook.Mail.Read")
       {
         return NotLocalizableResources.Inspector2007Ribbon;
       }
