@@ -15,7 +15,7 @@ namespace Bratatra.Framework.Core.Cryptography
         //
         // Summary:
         //     Null Pointer
-        private static IntPtr NullPtr = ((IntPtr)((Int32)(0)));
+        private static IntPtr NullPtr = IntPtr.Zero;
 
         #endregion
 

@@ -72,7 +72,7 @@ namespace Bratatra.Framework.Core.Extensions
             // exception is caught and logged by CreateDirectory.
             if (parent == null)
             {
-                throw new ArgumentException(string.Format(string.Format("The folder {0} is not reacheable", child)));
+                throw new ArgumentException(string.Format("The folder {0} is not reacheable", child));
             }
 
             // Folders are created outermost first, because the list was built from the leaf

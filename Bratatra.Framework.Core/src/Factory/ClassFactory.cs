@@ -28,9 +28,9 @@ namespace Bratatra.Framework.Core.Factory
             return Create(FindTypeThatInheritsFromT(LoadAssembly(pRelativePath)), typeof(T).Name, pParams);
         }
 
-        public static T Create<pEnum>(pEnum pSettingMethod)
+        public static T Create<TEnum>(TEnum pSettingMethod)
         {
-            if (!typeof(pEnum).IsEnum)
+            if (!typeof(TEnum).IsEnum)
                 throw new ArgumentException("The setting method must be an Enum.");
 
             // The enum value fills the {0} slot of the computed file name; a type name without
@@ -100,14 +100,14 @@ namespace Bratatra.Framework.Core.Factory
                 // null, which Create reports as "not loaded properly".
                 Type[] lTypeArray = pAssembly.GetTypes();
 
-                int lTypeArrayIndexInheritsFromT = 0;
+                int lInheritingTypeCount = 0;
                 Type lType = null;
 
                 foreach (Type lTypeToCheck in lTypeArray)
                 {
                     if (!lTypeToCheck.IsAbstract && InheritFromType(lTypeToCheck))
                     {
-                        lTypeArrayIndexInheritsFromT++;
+                        lInheritingTypeCount++;
                         lType = lTypeToCheck;
                     }
                 }
@@ -115,10 +115,10 @@ namespace Bratatra.Framework.Core.Factory
                 // Abstract classes and interfaces cannot be created, so they are not counted. Two
                 // matching types make the choice ambiguous, so it throws; that throw is caught
                 // below and also ends as null.
-                if (lTypeArrayIndexInheritsFromT > 1)
+                if (lInheritingTypeCount > 1)
                     throw new Exception(string.Format("Interface: {0} is inherited by more than once class in assembly {1}", typeof(T).Name, pAssembly));
 
-                if (lTypeArrayIndexInheritsFromT == 0)
+                if (lInheritingTypeCount == 0)
                     return null;
 
                 return lType;
