@@ -45,7 +45,7 @@ namespace Bratatra.Framework.Log.LogToServer
             }
         }
 
-        public void PostLog(Bratatra.Framework.Core.Log.Interface.LogContent pLogContent)
+        public void PostLog(LogContent pLogContent)
         {
             if (!IsConnected)
                 return;
